@@ -1,0 +1,34 @@
+using tortario.controls.editor;
+
+
+namespace tortario.controls.operations
+{
+    /// <summary>
+    /// Morph settings: a single buffer distance.
+    /// </summary>
+    public class MorphEditorPanel : EditorPanel
+    {
+        private FloatValuePanel bufferDistancePanel;
+
+        /// <summary>
+        /// Read from the panel on each access.
+        /// </summary>
+        public float BufferDistance { get { return GetBufferDistance(); } }
+
+        public MorphEditorPanel()
+        {
+            LoadPanels();
+        }
+
+        protected void LoadPanels()
+        {
+            bufferDistancePanel = new FloatValuePanel();
+            AddValuePanel("Buffer Distance", bufferDistancePanel);
+        }
+
+        private float GetBufferDistance()
+        {
+            return bufferDistancePanel.Value;
+        }
+    }
+}
