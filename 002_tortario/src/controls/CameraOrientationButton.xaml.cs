@@ -1,4 +1,3 @@
-using tortario.cmd;
 using System;
 using System.Windows;
 using System.Windows.Controls;

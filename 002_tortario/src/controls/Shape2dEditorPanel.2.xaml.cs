@@ -14,7 +14,6 @@ using hosted_controls;
 using Microsoft.Win32;
 
 using tortario.common;
-using tortario.modelClasses;
 using System.Windows.Threading;
 using System.Runtime.CompilerServices;
 

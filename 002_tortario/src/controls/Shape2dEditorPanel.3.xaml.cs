@@ -13,7 +13,6 @@ using System.Windows.Threading;
 using hosted_controls;
 
 using tortario.common;
-using tortario.other;
 using tortario.windows;
 
 namespace tortario.controls

@@ -1,4 +1,3 @@
-using ICSharpCode.AvalonEdit.Highlighting;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,10 +1,7 @@
 using hosted_controls;
-using ICSharpCode.AvalonEdit.Highlighting;
-using ICSharpCode.AvalonEdit.Highlighting.Xshd;
 using Newtonsoft.Json.Linq;
 using NLog.Layouts;
 using tortario.common;
-using tortario.scripts;
 using tortario.windows;
 using System;
 using System.Collections.Generic;

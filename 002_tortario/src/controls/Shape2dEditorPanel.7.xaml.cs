@@ -287,9 +287,9 @@ namespace tortario.controls
 				if (plane.Items.ContainsKey(item.MappedPlaneItemKey))
 				{
 					String planeItemKey = item.MappedPlaneItemKey;
-					PlaneItem planeItem = plane.Items[item.MappedPlaneItemKey];
-					float centerX = item.X;
-					float centerY = item.Y;
+					PlaneItemState planeItem = plane.Items[item.MappedPlaneItemKey];
+					float centerX = (float)item.X;
+					float centerY = (float)item.Y;
 
 					BoundingBoxState aabb = new BoundingBoxState();
 
@@ -702,7 +702,7 @@ namespace tortario.controls
 			}
 		}
 
-		private void cboZoomPercentage_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		private void cboZoomPercentage_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
 		{
 			double existingZoom = GetCurrentScalingFactor();
 			selectedZoomIndex = cboZoomPercentage.SelectedIndex;

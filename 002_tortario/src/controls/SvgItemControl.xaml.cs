@@ -294,26 +294,26 @@ namespace tortario.controls
         private void RaiseItemChanged(double x, double y, double width, double height, double widthAabb, double heightAabb)
         {
             RecordUnitValues(x, y, width, height);
-            ItemChanged?.Invoke(this, new SvgItemChangedEventArgs(item, x, y, width, height, widthAabb, heightAabb));
+            ItemChanged?.Invoke(this, new SvgItemChangedEventArgs(item, x, y, width, height, widthAabb, heightAabb, false, false));
         }
 
         private void RaiseItemChanged(double x, double y, double width, double height)
         {
             RecordUnitValues(x, y, width, height);
-            ItemChanged?.Invoke(this, new SvgItemChangedEventArgs(item, x, y, width, height, width, height));
+            ItemChanged?.Invoke(this, new SvgItemChangedEventArgs(item, x, y, width, height, width, height, false, false));
         }
 
         private void RaiseItemChangeCompleted(bool isDragging)
         {
             // Completion events carry the position and requested size stored at the last layout,
             // not the item's updated values.
-            SvgItemChangedEventArgs ee = new SvgItemChangedEventArgs(item, leftX, topY, requestedWidth, requestedHeight, requestedWidth, requestedHeight);
+            SvgItemChangedEventArgs ee = new SvgItemChangedEventArgs(item, leftX, topY, requestedWidth, requestedHeight, requestedWidth, requestedHeight, false, false);
             ee.Dragging = isDragging;
             ItemChangeCompleted?.Invoke(this, ee);
         }
         private void RaiseItemChangeCompleted()
         {
-            ItemChangeCompleted?.Invoke(this, new SvgItemChangedEventArgs(item, leftX, topY, requestedWidth, requestedHeight, requestedWidth, requestedHeight));
+            ItemChangeCompleted?.Invoke(this, new SvgItemChangedEventArgs(item, leftX, topY, requestedWidth, requestedHeight, requestedWidth, requestedHeight, false, false));
         }
         private void RaiseItemChangeCompleted(bool flipX, bool flipY)
         {
@@ -504,7 +504,7 @@ namespace tortario.controls
         {
             ShapeEdge edge = ShapeEdge.Unknown;
 
-            if (grid.HorizontalSnapMode == ShapeEdge.Any)
+            if (grid.HorizontalSnapMode == ShapeEdge.Unknown)
             {
                 if (x > 0)
                 {
@@ -527,7 +527,7 @@ namespace tortario.controls
         {
             ShapeEdge edge = ShapeEdge.Unknown;
 
-            if (grid.VerticalSnapMode == ShapeEdge.Any)
+            if (grid.VerticalSnapMode == ShapeEdge.Unknown)
             {
                 if (y > 0)
                 {
@@ -1191,7 +1191,7 @@ namespace tortario.controls
                     // that snap back to zero are not reported.
                     if (xx != 0 || yy != 0)
                     {
-                        SvgItemChangedEventArgs ee = new SvgItemChangedEventArgs(item, newX, newY, initialWidth, initialHeight, placementWidth, placementHeight);
+                        SvgItemChangedEventArgs ee = new SvgItemChangedEventArgs(item, newX, newY, initialWidth, initialHeight, placementWidth, placementHeight, false, false);
                         ee.Dragging = true;
                         ee.DragDeltaX = xx;
                         ee.DragDeltaY = yy;

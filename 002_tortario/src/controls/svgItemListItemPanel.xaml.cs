@@ -1,11 +1,8 @@
 using System;
 using System.Windows.Controls;
-using tortario.svg;
 using System.Windows.Input;
 using System.Windows;
 using System.Windows.Media;
-using tortario.editor;
-using tortario.resources;
 using System.Threading;
 using System.Windows.Threading;
 using NLog;

@@ -1,4 +1,3 @@
-using PrinterKit.controls.editor;
 using System;
 using System.Windows;
 using System.Windows.Controls;

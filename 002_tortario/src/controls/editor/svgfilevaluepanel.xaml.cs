@@ -1,6 +1,5 @@
 using tortario.common;
 using Microsoft.Win32;
-using tortario.common.Settings;
 using System;
 using System.IO;
 using System.Windows;
@@ -106,7 +105,7 @@ namespace tortario.controls.editor
                     {
                         // A rooted path1 makes Combine return path1 alone, so only relative names
                         // are looked up under the base folder.
-                        path1 = System.IO.Path.Combine(AppPaths.BaseSvg, path1);
+                        path1 = System.IO.Path.Combine(Settings.AppPaths.BaseSvg, path1);
                         if (File.Exists(path1))
                             textValue.Text = path1;
                     }

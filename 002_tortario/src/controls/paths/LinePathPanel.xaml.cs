@@ -17,7 +17,7 @@ namespace tortario.controls.paths
         /// </summary>
         private void LoadDefaults()
         {
-            pathType = PathType.Curve3;
+            pathType = PathType.Line;
             AddValuePanels(
                 Panels(
                     new editor.FloatValuePanel("X1"),

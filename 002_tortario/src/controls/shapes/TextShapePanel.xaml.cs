@@ -1,5 +1,3 @@
-using tortario.geometry;
-using tortario.fonts;
 using ICSharpCode.AvalonEdit.Document;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,4 +1,3 @@
-using tortario.geometry;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,4 +1,3 @@
-using tortario.geometry;
 
 namespace tortario.controls.shapes
 {

@@ -1,4 +1,3 @@
-using tortario.geometry3d;
 using System.Windows;
 
 namespace tortario.controls.shapes3d

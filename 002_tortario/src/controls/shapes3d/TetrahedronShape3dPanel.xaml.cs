@@ -1,4 +1,3 @@
-using tortario.geometry3d;
 using System.Windows;
 
 namespace tortario.controls.shapes3d
@@ -18,7 +17,7 @@ namespace tortario.controls.shapes3d
         /// </summary>
         private void LoadDefaults()
         {
-            shapeType = Shape3dType.Pyramid;
+            shapeType = Shape3dType.Tetrahedron;
             AddValuePanel(
                 new editor.FloatValuePanel(
                     "Base Length",

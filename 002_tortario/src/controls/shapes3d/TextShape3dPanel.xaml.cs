@@ -1,4 +1,3 @@
-using tortario.geometry3d;
 using System.Windows;
 using System.Windows.Controls;
 

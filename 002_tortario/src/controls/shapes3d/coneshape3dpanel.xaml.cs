@@ -17,7 +17,7 @@ namespace tortario.controls.shapes3d
         /// </summary>
         private void LoadDefaults()
         {
-            this.shapeType = Shape3dType.Cube;
+            this.shapeType = Shape3dType.Cone;
             AddValuePanel(new FloatValuePanel("Radius", 1.0f));
             AddValuePanel(new FloatValuePanel("Height", 4.0f));
             // Uses the base default curve point count of 32.

@@ -17,7 +17,7 @@ namespace tortario.controls.shapes3d
         /// </summary>
         private void LoadDefaults()
         {
-            this.shapeType = Shape3dType.Cube;
+            this.shapeType = Shape3dType.Sphere;
             AddValuePanel(new FloatValuePanel("Radius", 1.0f));
             // Starts at 3 subdivisions rather than a circle point count.
             AddValuePanel(new IntValuePanel("Subdivisions", 3));

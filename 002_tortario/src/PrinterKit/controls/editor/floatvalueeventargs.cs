@@ -1,6 +1,6 @@
 using System;
 
-namespace PrinterKit.controls.editor
+namespace tortario.controls.editor
 {
     /// <summary>
     /// Carries a slider's new value to FloatSliderPanel.ValueChanged subscribers.

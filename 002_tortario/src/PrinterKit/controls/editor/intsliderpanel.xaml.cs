@@ -1,7 +1,6 @@
-using PrinterKit.widgets;
 using System.Windows.Controls;
 
-namespace PrinterKit.controls.editor
+namespace tortario.controls.editor
 {
     /// <summary>
     /// Interaction logic for IntSliderPanel.xaml

@@ -1,9 +1,8 @@
 using tortario.controls.editor;
-using PrinterKit.widgets;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 
-namespace PrinterKit.controls.editor
+namespace tortario.controls.editor
 {
     /// <summary>
     /// Interaction logic for ScalingExpressionValuePanel.xaml

@@ -1,7 +1,6 @@
-using PrinterKit.widgets;
 using System.Windows;
 
-namespace PrinterKit.controls.editor
+namespace tortario.controls.editor
 {
     /// <summary>
     /// Interaction logic for SeedValuePanel.xaml
