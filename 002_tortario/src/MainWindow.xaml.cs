@@ -7,7 +7,6 @@ using hosted_controls;
 using Microsoft.Win32;
 using System;
 using System.Threading.Tasks;
-using ICSharpCode.AvalonEdit.Highlighting;
 using NLog;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -26,6 +25,7 @@ using KeyEventArgs = System.Windows.Input.KeyEventArgs;
 using MessageBox = System.Windows.MessageBox;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using Rectangle = System.Drawing.Rectangle;
+using SourceChangedEventArgs = tortario.controls.SourceChangedEventArgs;
 using ToolTip = System.Windows.Controls.ToolTip;
 using UserControl = System.Windows.Controls.UserControl;
 
@@ -551,7 +551,7 @@ namespace tortario
         private void tabSources_SourceChanged(object sender, SourceChangedEventArgs e)
         {
             string sourceKey = e.GetSourceKey();
-            modelListPanel.ChangeSourceName(e.GetSourceKey(), e.GetName());
+            modelListPanel.ChangeSourceName(LookupItemKey(sourceKey), e.GetName());
             LoadSourceMetrics(sourceKey);
             
         }
@@ -611,7 +611,7 @@ namespace tortario
                     OpenNewMesh(MeshSourceType.Script);
                     break;
                 case NavigationCommandType.NewSeries:
-                    OpenNewMesh(MeshSourceType.Series);
+                    OpenNewMesh(MeshSourceType.ProductSeries);
                     break;
                 case NavigationCommandType.NewWorkplane:
                     OpenNewMesh(MeshSourceType.Workplane);
@@ -793,13 +793,13 @@ namespace tortario
                     Source source = null;
                     switch (selectedItem.MeshType)
                     {
-                        case MeshSourceType.Mesh:
+                        case MeshSourceType.Model:
                             source = SourceFactory.CreateModelSource(selectedItem.Path, selectedItem.Name);
                             break;
                         case MeshSourceType.Script:
                             source = SourceFactory.CreateScriptSource(selectedItem.Path, selectedItem.Name, selectedItem.IsTemplate);
                             break;
-                        case MeshSourceType.Series:
+                        case MeshSourceType.ProductSeries:
                             source = SourceFactory.CreateSeriesSource(selectedItem.Path, selectedItem.Name, selectedItem.IsTemplate);
                             break;
                         case MeshSourceType.Workplane:
@@ -996,7 +996,7 @@ namespace tortario
 
         private void miNewModel_Click(object sender, RoutedEventArgs e)
         {
-            OpenNewMesh(MeshSourceType.Mesh);
+            OpenNewMesh(MeshSourceType.Model);
         }
 
         private void miNewScript_Click(object sender, RoutedEventArgs e)
@@ -1094,7 +1094,7 @@ namespace tortario
 
         private void miNewSeries_Click(object sender, RoutedEventArgs e)
         {
-            OpenNewMesh(MeshSourceType.Series);
+            OpenNewMesh(MeshSourceType.ProductSeries);
         }
 
         private void miRegistration_Click(object sender, RoutedEventArgs e)

@@ -1,13 +1,849 @@
-// Stand-in for the native mesh and OpenGL engine, which is not rebuilt here.
+// Stand-in for the native mesh and OpenGL engine, which is not rebuilt here. It builds no geometry
+// and draws nothing: it keeps the sources, parameters, planes, plane items and paths and workplane
+// items the program hands it, and raises the events the program waits for. Events are raised in
+// order on a worker thread, as the engine raises them off the UI thread. Every other call does
+// nothing.
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 
 namespace hosted_controls
 {
 	public class EngineWrapper
 	{
+		class Source
+		{
+			public ConcurrentDictionary<string, string> Parameters = new ConcurrentDictionary<string, string>();
+			public Dictionary<string, PlaneState> Planes = new Dictionary<string, PlaneState>();
+			public List<string> PlaneOrder = new List<string>();
+			// Workplane item key to { command, json } as the item was last added or edited.
+			public Dictionary<string, string[]> WorkplaneItems = new Dictionary<string, string[]>();
+		}
+
+		// Method name to { event type, event value } raised when the method has run.
+		static readonly Dictionary<string, string[]> CompletionEvents = new Dictionary<string, string[]>
+		{
+			{ "load_model", new[] { "SOURCE_MODEL_LOADED", "success" } },
+			{ "stop_load_model", new[] { "SOURCE_MODEL_LOAD_STOPPED", "stopped" } },
+			{ "load_series", new[] { "SOURCE_SERIES_LOADED", "success" } },
+			{ "run_series", new[] { "SOURCE_SERIES_RUN_COMPLETED", "success" } },
+			{ "stop_series", new[] { "SOURCE_SERIES_RUN_STOPPED", "stopped" } },
+			{ "run_script", new[] { "SOURCE_SCRIPT_RUN_COMPLETED", "success" } },
+			{ "stop_script", new[] { "SOURCE_SCRIPT_RUN_STOPPED", "stopped" } },
+			{ "load_workplane", new[] { "WORKPLANE_LOADED", "" } },
+		};
+
+		ConcurrentDictionary<string, Source> _Sources = new ConcurrentDictionary<string, Source>();
+		ConcurrentDictionary<string, string> _Parameters = new ConcurrentDictionary<string, string>();
+		AppPathsState _Paths = new AppPathsState();
+		bool _IsRunning;
+		int _LastKey;
+		Task _Events = Task.CompletedTask;
+		object _EventsLock = new object();
+
 		public event EventHandler<EngineEventArgs> EngineStateUpdated;
 
+		internal void Raise(string senderType, string senderKey, string eventType, string eventValue)
+		{
+			EngineEventArgs e = new EngineEventArgs { SenderType = senderType, SenderKey = senderKey, EventType = eventType, EventValue = eventValue };
+			lock (this._EventsLock)
+			{
+				this._Events = this._Events.ContinueWith(t => this.EngineStateUpdated?.Invoke(this, e), TaskScheduler.Default);
+			}
+		}
+
+		Source GetSource(string s)
+		{
+			return this._Sources.GetOrAdd(s, key => new Source());
+		}
+
+		string NextKey(string prefix)
+		{
+			this._LastKey++;
+			return prefix + this._LastKey;
+		}
+
+		// An unknown plane key gives a new plane that is kept nowhere.
+		PlaneState GetPlane(string s, string p)
+		{
+			PlaneState plane;
+			return this.GetSource(s).Planes.TryGetValue(p, out plane) ? plane : new PlaneState();
+		}
+
+		static PlaneItemState CopyItem(PlaneItemState item)
+		{
+			return new PlaneItemState { Key = item.Key, Name = item.Name, SvgText = item.SvgText, ShapeType = item.ShapeType, JsonText = item.JsonText, X = item.X, Y = item.Y, Width = item.Width, Height = item.Height, Rotation = item.Rotation };
+		}
+
+		static PlanePathState CopyPath(PlanePathState path)
+		{
+			PlanePathState copy = new PlanePathState { Rotation = path.Rotation, JsonText = path.JsonText, Key = path.Key, Name = path.Name, PathType = path.PathType, SourceKey = path.SourceKey };
+			foreach (PointState point in path.Points)
+			{
+				copy.Points.Add(new PointState { X = point.X, Y = point.Y });
+			}
+			return copy;
+		}
+
+		// Callers get copies, as from the native engine, and see changes only through events.
+		static PlaneState CopyPlane(PlaneState plane)
+		{
+			PlaneState copy = new PlaneState { Key = plane.Key, OrderIndex = plane.OrderIndex, Length = plane.Length, SvgText = plane.SvgText };
+			foreach (PlaneItemState item in plane.Items.Values)
+			{
+				copy.Items.Add(item.Key, CopyItem(item));
+			}
+			foreach (PlanePathState path in plane.Paths.Values)
+			{
+				copy.Paths.Add(path.Key, CopyPath(path));
+			}
+			return copy;
+		}
+
+		static string ReadText(JsonObject json, string name, string value)
+		{
+			return json[name] is JsonValue node ? node.ToString() : value;
+		}
+
+		static float ReadFloat(JsonObject json, string name, float value)
+		{
+			float number;
+			return json[name] is JsonValue node && node.TryGetValue(out number) ? number : value;
+		}
+
+		// Values missing from the JSON keep what the item had.
+		static void ReadItem(PlaneItemState item, string json)
+		{
+			JsonObject values = JsonNode.Parse(json).AsObject();
+			item.JsonText = json;
+			item.Name = ReadText(values, "name", item.Name);
+			item.ShapeType = ReadText(values, "shape_type", item.ShapeType);
+			item.X = ReadFloat(values, "x", item.X);
+			item.Y = ReadFloat(values, "y", item.Y);
+			item.Width = ReadFloat(values, "width", item.Width);
+			item.Height = ReadFloat(values, "height", item.Height);
+			item.Rotation = ReadFloat(values, "rotation", item.Rotation);
+		}
+
+		// Points come as x1/y1, x2/y2 and so on; when the JSON holds any, they replace the old ones.
+		static void ReadPath(PlanePathState path, string json)
+		{
+			JsonObject values = JsonNode.Parse(json).AsObject();
+			path.JsonText = json;
+			path.Name = ReadText(values, "name", path.Name);
+			path.PathType = ReadText(values, "path_type", path.PathType);
+			path.Rotation = ReadFloat(values, "rotation", path.Rotation);
+			List<PointState> points = new List<PointState>();
+			for (int number = 1; values.ContainsKey("x" + number); number++)
+			{
+				points.Add(new PointState { X = ReadFloat(values, "x" + number, 0), Y = ReadFloat(values, "y" + number, 0) });
+			}
+			if (points.Count > 0)
+			{
+				path.Points = points;
+			}
+		}
+
+		void RaisePlane(string p, string eventType, string key)
+		{
+			this.Raise("PLANE", p, eventType, key);
+		}
+
+		public void SetAppPaths(AppPathsState paths)
+		{
+			this._Paths = paths;
+		}
+
+		public void LoadSvgLibraryFolder(string folder)
+		{
+		}
+
+		public void AddFontFolder(string folder)
+		{
+		}
+
+		public void SetIsRegistered(bool value)
+		{
+		}
+
+		public void SetParameter(string name, string value)
+		{
+			this._Parameters[name] = value;
+		}
+
+		public void Setup()
+		{
+			this.AddSourcePlane("GLOBAL_SERIES", 1);
+		}
+
+		public void Start()
+		{
+			this._IsRunning = true;
+		}
+
+		public void Stop()
+		{
+			this._IsRunning = false;
+		}
+
+		public void Shutdown()
+		{
+		}
+
+		public string GetErrorMessage()
+		{
+			return "";
+		}
+
+		public bool GetIsRunning()
+		{
+			return this._IsRunning;
+		}
+
+		/// <summary>
+		/// Keeps the key it is given. A workplane also gets its backend series source "BSE-" + key
+		/// with one plane, which the workplane's 2D surface editor opens on.
+		/// </summary>
+		public string CreateSource(Enum type, string key)
+		{
+			this.GetSource(key);
+			if (type.ToString() == "Workplane" && this.GetSource("BSE-" + key).Planes.Count == 0)
+			{
+				this.AddSourcePlane("BSE-" + key, 1);
+			}
+			return key;
+		}
+
+		public string GetSourceWorkingPath(string s)
+		{
+			return Path.Combine(this._Paths.WorkingPath, s);
+		}
+
+		public void AddSourceToView(string s, int viewId)
+		{
+		}
+
+		/// <summary>
+		/// "workplane_tree_json" lists the workplane items as {"items":[...]}. Other names give the
+		/// value last set on the source, else the value last set by SetParameter, else "".
+		/// </summary>
+		public string GetSourceParameter(string s, string name)
+		{
+			Source source = this.GetSource(s);
+			if (name == "workplane_tree_json")
+			{
+				JsonArray items = new JsonArray();
+				foreach (string key in source.WorkplaneItems.Keys)
+				{
+					items.Add(JsonNode.Parse(this.GetSourceWorkplaneItemJson(s, key)));
+				}
+				return new JsonObject { ["items"] = items }.ToJsonString();
+			}
+			string value;
+			if (source.Parameters.TryGetValue(name, out value) || this._Parameters.TryGetValue(name, out value))
+			{
+				return value;
+			}
+			return "";
+		}
+
+		public void SetSourceParameter(string s, string name, string value)
+		{
+			this.GetSource(s).Parameters[name] = value;
+		}
+
+		public void SetSourceParameter(string s, string name, bool value)
+		{
+			this.GetSource(s).Parameters[name] = value ? "true" : "false";
+		}
+
+		public void SetSourceBinding(string s, string binding, string value)
+		{
+			this.GetSource(s).Parameters[binding] = value;
+		}
+
+		/// <summary>
+		/// Load and run methods raise their completion event at once; they load and run nothing.
+		/// </summary>
+		public void RunSourceMethod(string s, string method)
+		{
+			string[] completion;
+			if (CompletionEvents.TryGetValue(method, out completion))
+			{
+				this.Raise("SOURCE", s, completion[0], completion[1]);
+			}
+		}
+
+		public void RunSourceMethod(string s, string method, string value)
+		{
+			if (method == "delete_workplane_item" && this.GetSource(s).WorkplaneItems.Remove(value))
+			{
+				this.Raise("SOURCE", s, "WORKPLANE_ITEM_REMOVED", value);
+			}
+			this.RunSourceMethod(s, method);
+		}
+
 		public void SetViewAvailable(int viewId, int width, int height)
+		{
+			this.Raise("VIEW", viewId.ToString(), "VIEW_SETUP", "");
+		}
+
+		public void ResizeView(int viewId, int width, int height)
+		{
+		}
+
+		public void RunViewMethod(int viewId, string method)
+		{
+		}
+
+		public void RunViewMethod(int viewId, string method, string value)
+		{
+		}
+
+		public string GetViewParameter(int viewId, string name)
+		{
+			return "";
+		}
+
+		public void UpdateViewSettings(int viewId, string name, string json)
+		{
+		}
+
+		public void UpdateViewEditedProperties(int viewId, string json)
+		{
+		}
+
+		public Vec3State GetViewScreenspaceTranslation(int viewId, float x, float y)
+		{
+			return new Vec3State();
+		}
+
+		public void SetViewBackgroundColor(int viewId, string hex)
+		{
+		}
+
+		public void SetViewRootModelColor(int viewId, string hex)
+		{
+		}
+
+		public void SetViewPickerColor(int viewId, string hex)
+		{
+		}
+
+		public void SetViewCameraOrientation(int viewId, float x, float y, float z)
+		{
+		}
+
+		public void SetViewDisplayMode(int viewId, int mode)
+		{
+		}
+
+		public void SetViewShaderBrightness(int viewId, float value)
+		{
+		}
+
+		public void SetViewWireframeScale(int viewId, float value)
+		{
+		}
+
+		public void SetViewToolsMode(int viewId, int mode)
+		{
+		}
+
+		public void ReactivateInputFocus(int viewId)
+		{
+		}
+
+		public void ExportViewModel(int viewId, string path)
+		{
+		}
+
+		public void ExportViewImage(int viewId, string path, ImageExportOptionsState options)
+		{
+		}
+
+		public void AddSourceWorkplaneItem(string s, string command, string json)
+		{
+			string key = this.NextKey("ITEM-");
+			this.GetSource(s).WorkplaneItems[key] = new[] { command, json };
+			this.Raise("SOURCE", s, "WORKPLANE_ITEM_ADDED", key);
+		}
+
+		public void EditSourceWorkplaneItem(string s, string itemKey, string command, string json)
+		{
+			Source source = this.GetSource(s);
+			if (source.WorkplaneItems.ContainsKey(itemKey))
+			{
+				source.WorkplaneItems[itemKey] = new[] { command, json };
+				this.Raise("SOURCE", s, "WORKPLANE_ITEM_UPDATED", itemKey);
+			}
+		}
+
+		/// <summary>
+		/// The item's JSON as it was handed over, with its key and the visible and hole flags; ""
+		/// for an unknown key.
+		/// </summary>
+		public string GetSourceWorkplaneItemJson(string s, string itemKey)
+		{
+			string[] item;
+			if (!this.GetSource(s).WorkplaneItems.TryGetValue(itemKey, out item))
+			{
+				return "";
+			}
+			JsonObject json = JsonNode.Parse(item[1]).AsObject();
+			json["key"] = itemKey;
+			json["is_visible"] = true;
+			json["is_hole"] = false;
+			return json.ToJsonString();
+		}
+
+		public string GetSourceWorkplaneItemParameter(string s, string itemKey, string name)
+		{
+			string[] item;
+			if (!this.GetSource(s).WorkplaneItems.TryGetValue(itemKey, out item))
+			{
+				return "";
+			}
+			return name == "initial_type" ? item[0] : name == "initial_json" ? item[1] : "";
+		}
+
+		public void SelectWorkplaneItem(int viewId, string itemKey, bool singleSelect)
+		{
+		}
+
+		public void DeselectWorkplaneItem(int viewId, string itemKey)
+		{
+		}
+
+		public void OperateWorkplaneItem(int viewId, string op, string itemKey, string json)
+		{
+		}
+
+		public void OperateSelectedWorkplaneItems(int viewId, string op, string json)
+		{
+		}
+
+		public void AlignSelectedWorkplaneItems(int viewId, string axis, int align)
+		{
+		}
+
+		public void WorkplaneExtrudeClipboardPlaneItems(string fromS, string fromP, string workplaneS, Vec3State position, string json)
+		{
+		}
+
+		public void WorkplaneRevolveClipboardPlaneItems(string fromS, string fromP, string workplaneS, Vec3State position, string json)
+		{
+		}
+
+		public List<PlaneState> GetSourcePlaneState(string s)
+		{
+			Source source = this.GetSource(s);
+			List<PlaneState> planes = new List<PlaneState>();
+			foreach (string p in source.PlaneOrder)
+			{
+				planes.Add(CopyPlane(source.Planes[p]));
+			}
+			return planes;
+		}
+
+		public PlaneState GetSourcePlaneState(string s, string p)
+		{
+			return CopyPlane(this.GetPlane(s, p));
+		}
+
+		public List<string> GetSourcePlaneOrder(string s)
+		{
+			return new List<string>(this.GetSource(s).PlaneOrder);
+		}
+
+		public void AddSourcePlane(string s, float length)
+		{
+			Source source = this.GetSource(s);
+			PlaneState plane = new PlaneState { Key = this.NextKey("PLANE-"), Length = length, OrderIndex = source.PlaneOrder.Count };
+			source.Planes.Add(plane.Key, plane);
+			source.PlaneOrder.Add(plane.Key);
+			this.Raise("SOURCE", s, "SOURCE_PLANE_ADDED", plane.Key);
+		}
+
+		public void RemoveSourcePlane(string s, string p)
+		{
+			Source source = this.GetSource(s);
+			if (source.Planes.Remove(p))
+			{
+				source.PlaneOrder.Remove(p);
+				for (int index = 0; index < source.PlaneOrder.Count; index++)
+				{
+					source.Planes[source.PlaneOrder[index]].OrderIndex = index;
+				}
+				this.Raise("SOURCE", s, "SOURCE_PLANE_REMOVED", p);
+			}
+		}
+
+		public void SetSourcePlaneLength(string s, string p, float length)
+		{
+			this.GetPlane(s, p).Length = length;
+			this.Raise("SOURCE", s, "SOURCE_PLANE_UPDATED", p);
+		}
+
+		/// <summary>
+		/// Moves the plane by delta places in the order, within the ends, and renumbers the planes.
+		/// </summary>
+		public void UpdateSourcePlaneOrder(string s, string p, int delta)
+		{
+			Source source = this.GetSource(s);
+			int index = source.PlaneOrder.IndexOf(p);
+			if (index >= 0)
+			{
+				source.PlaneOrder.RemoveAt(index);
+				source.PlaneOrder.Insert(Math.Clamp(index + delta, 0, source.PlaneOrder.Count), p);
+				for (index = 0; index < source.PlaneOrder.Count; index++)
+				{
+					source.Planes[source.PlaneOrder[index]].OrderIndex = index;
+				}
+				this.Raise("SOURCE", s, "SOURCE_PLANE_UPDATED", p);
+			}
+		}
+
+		public void PasteSourcePlane(string s, string fromP, string toP, bool value)
+		{
+		}
+
+		public void SaveSourcePlane(string s, string p, string file)
+		{
+		}
+
+		public void LoadSourcePlane(string s, string p, string file)
+		{
+		}
+
+		public void StartActionSourcePlane(string s, string p)
+		{
+		}
+
+		public void EndActionSourcePlane(string s, string p)
+		{
+		}
+
+		public void UndoSourcePlane(string s, string p)
+		{
+		}
+
+		public void RedoSourcePlane(string s, string p)
+		{
+		}
+
+		public string GetSourcePlaneSvgText(string s, string p, string color)
+		{
+			return "";
+		}
+
+		public BoundingBoxState GetSourcePlaneBounds(string s, string p)
+		{
+			return new BoundingBoxState();
+		}
+
+		public void UpdateSvgItemGroup(SvgItemGroupState group)
+		{
+		}
+
+		public void AddSourcePlaneItem(string s, string p, string json)
+		{
+			PlaneItemState item = new PlaneItemState { Key = this.NextKey("PLANE_ITEM-") };
+			ReadItem(item, json);
+			this.GetPlane(s, p).Items.Add(item.Key, item);
+			this.RaisePlane(p, "PLANE_ITEM_ADDED", item.Key);
+		}
+
+		public void AddSourcePlanePath(string s, string p, string json)
+		{
+			PlanePathState path = new PlanePathState { Key = this.NextKey("PLANE_PATH-"), SourceKey = s };
+			ReadPath(path, json);
+			this.GetPlane(s, p).Paths.Add(path.Key, path);
+			this.RaisePlane(p, "PLANE_PATH_ADDED", path.Key);
+		}
+
+		public PlaneItemState GetSourcePlaneItemState(string s, string p, string key)
+		{
+			PlaneItemState item;
+			return this.GetPlane(s, p).Items.TryGetValue(key, out item) ? CopyItem(item) : new PlaneItemState();
+		}
+
+		public PlanePathState GetSourcePlanePathState(string s, string p, string key)
+		{
+			PlanePathState path;
+			return this.GetPlane(s, p).Paths.TryGetValue(key, out path) ? CopyPath(path) : new PlanePathState();
+		}
+
+		// Runs change on the plane's item with this key, if there is one, and raises
+		// PLANE_ITEM_UPDATED.
+		void UpdateItem(string s, string p, string key, Action<PlaneItemState> change)
+		{
+			PlaneItemState item;
+			if (this.GetPlane(s, p).Items.TryGetValue(key, out item))
+			{
+				change(item);
+				this.RaisePlane(p, "PLANE_ITEM_UPDATED", key);
+			}
+		}
+
+		void UpdatePath(string s, string p, string key, Action<PlanePathState> change)
+		{
+			PlanePathState path;
+			if (this.GetPlane(s, p).Paths.TryGetValue(key, out path))
+			{
+				change(path);
+				this.RaisePlane(p, "PLANE_PATH_UPDATED", key);
+			}
+		}
+
+		public void UpdateSourcePlaneItem(string s, string p, string key, string json)
+		{
+			this.UpdateItem(s, p, key, item => ReadItem(item, json));
+		}
+
+		public void UpdateSourcePlanePath(string s, string p, string key, string json)
+		{
+			this.UpdatePath(s, p, key, path => ReadPath(path, json));
+		}
+
+		public void UpdateSourcePlaneItemBounds(string s, string p, string key, BoundingBoxState box, bool flipX, bool flipY)
+		{
+			this.UpdateItem(s, p, key, item =>
+			{
+				item.X = box.X;
+				item.Y = box.Y;
+				item.Width = box.Width;
+				item.Height = box.Height;
+			});
+		}
+
+		public void UpdateSourcePlanePathBounds(string s, string p, string key, PointState delta, bool flipX, bool flipY)
+		{
+			this.UpdatePath(s, p, key, path =>
+			{
+				foreach (PointState point in path.Points)
+				{
+					point.X += delta.X;
+					point.Y += delta.Y;
+				}
+			});
+		}
+
+		public void UpdateSourcePlaneItemName(string s, string p, string key, string name)
+		{
+			this.UpdateItem(s, p, key, item => item.Name = name);
+		}
+
+		public void UpdateSourcePlanePathName(string s, string p, string key, string name)
+		{
+			this.UpdatePath(s, p, key, path => path.Name = name);
+		}
+
+		public void UpdateSourcePlaneItemRotation(string s, string p, string key, float rotation)
+		{
+			this.UpdateItem(s, p, key, item => item.Rotation = rotation);
+		}
+
+		public void UpdateSourcePlanePathPoint(string s, string p, string key, int nodeIndex, PointState point)
+		{
+			this.UpdatePath(s, p, key, path =>
+			{
+				if (nodeIndex >= 0 && nodeIndex < path.Points.Count)
+				{
+					path.Points[nodeIndex] = new PointState { X = point.X, Y = point.Y };
+				}
+			});
+		}
+
+		public void RemovePlaneItemState(string s, string p, string key)
+		{
+			if (this.GetPlane(s, p).Items.Remove(key))
+			{
+				this.RaisePlane(p, "PLANE_ITEM_REMOVED", key);
+			}
+		}
+
+		public void RemovePlaneItemsState(string s, string p, List<string> keys)
+		{
+			foreach (string key in keys)
+			{
+				this.RemovePlaneItemState(s, p, key);
+			}
+		}
+
+		public void RemovePlanePathState(string s, string p, string key)
+		{
+			if (this.GetPlane(s, p).Paths.Remove(key))
+			{
+				this.RaisePlane(p, "PLANE_PATH_REMOVED", key);
+			}
+		}
+
+		public string GetSourcePlaneItemsSvgText(string s, string p, List<string> keys, string color)
+		{
+			return "";
+		}
+
+		public void ClipboardCopySourcePlaneItems(string s, string p, List<string> keys)
+		{
+		}
+
+		public void ClipboardCopySourcePlanePaths(string s, string p, List<string> keys)
+		{
+		}
+
+		public void ClipboardPasteSourcePlaneItems(string s, string p, float x, float y, bool shiftCopyDrag)
+		{
+		}
+
+		public void ClipboardPasteSourcePlaneItems(string fromS, string fromP, string s, string p, float x, float y)
+		{
+		}
+
+		public void ClipboardPasteSourcePlanePaths(string s, string p, float x, float y)
+		{
+		}
+
+		public void ClipboardPasteSourcePlanePaths(string fromS, string fromP, string s, string p, float x, float y)
+		{
+		}
+
+		public void CenterSourcePlaneItems(string s, string p, List<string> keys, float x, float y)
+		{
+		}
+
+		public void CenterSourcePlanePaths(string s, string p, List<string> keys, float x, float y)
+		{
+		}
+
+		public void AlignSourcePlaneItems(string s, string p, List<string> keys, string mode, float x, float y)
+		{
+		}
+
+		public void MirrorSourcePlaneItems(string s, string p, List<string> keys, string mode, float midX, float midY)
+		{
+		}
+
+		public void MirrorSourcePlanePaths(string s, string p, List<string> keys, string mode, float midX, float midY)
+		{
+		}
+
+		public void FlipSourcePlaneItems(string s, string p, List<string> keys, bool x, bool y)
+		{
+		}
+
+		public void FlipSourcePlanePaths(string s, string p, List<string> keys, bool x, bool y)
+		{
+		}
+
+		public void UnionSourcePlaneItems(string s, string p, List<string> keys)
+		{
+		}
+
+		public void DifferenceSourcePlaneItems(string s, string p, List<string> keysA, List<string> keysB)
+		{
+		}
+
+		public void IntersectSourcePlaneItems(string s, string p, List<string> keysA, List<string> keysB)
+		{
+		}
+
+		public void SymDifferenceSourcePlaneItems(string s, string p, List<string> keysA, List<string> keysB)
+		{
+		}
+
+		public void SplitSourcePlaneItems(string s, string p, List<string> items, List<string> paths)
+		{
+		}
+
+		public void RadialPlaceSourcePlaneItems(string s, string p, List<string> keys, float radius, int count, float startAngle, float midX, float midY)
+		{
+		}
+
+		public void RadialPunchSourcePlaneItems(string s, string p, List<string> keys, float radius, int count, float startAngle, float midX, float midY)
+		{
+		}
+
+		public void GridPlaceSourcePlaneItems(string s, string p, List<string> keys, int countX, int countY, float stepX, float stepY, float midX, float midY)
+		{
+		}
+
+		public void GridPunchSourcePlaneItems(string s, string p, List<string> keys, int countX, int countY, float stepX, float stepY, float midX, float midY)
+		{
+		}
+
+		public void ClearInteriorSourcePlaneItems(string s, string p, List<string> keys)
+		{
+		}
+
+		public void BackplateSourcePlaneItems(string s, string p, List<string> keys, float distance)
+		{
+		}
+
+		public void MorphSourcePlaneItems(string s, string p, List<string> keys, float distance)
+		{
+		}
+
+		public void BorderSourcePlaneItems(string s, string p, List<string> keys, float wallThickness)
+		{
+		}
+
+		public void RepeatSourcePlaneItems(string s, string p, List<string> keys, string direction, int count, float spacing)
+		{
+		}
+
+		public void RoundSourcePlaneItems(string s, string p, List<string> keys, float distance, int circlePoints, bool maintainScale)
+		{
+		}
+
+		public void SplitUpSourcePlaneItems(string s, string p, List<string> keys)
+		{
+		}
+
+		public void MergeSourcePlaneItems(string s, string p, List<string> keys)
+		{
+		}
+
+		public void InvertSourcePlaneItems(string s, string p, List<string> keys)
+		{
+		}
+
+		public void SolidifySourcePlanePaths(string s, string p, List<string> keys)
+		{
+		}
+
+		public void ConvexHullSourcePlaneItems(string s, string p, List<string> keys)
+		{
+		}
+
+		public void CreateSourceBrush(string s, string p, List<string> keys)
+		{
+		}
+
+		public void BrushPlaceSourcePlaneItems(string s, string p, List<string> keys, float scale, float rotation, float x, float y, bool flipX, bool flipY)
+		{
+		}
+
+		public void BrushUnionSourcePlaneItems(string s, string p, List<string> keys, float scale, float rotation, float x, float y, bool flipX, bool flipY)
+		{
+		}
+
+		public void BrushDifferenceSourcePlaneItems(string s, string p, List<string> keys, float scale, float rotation, float x, float y, bool flipX, bool flipY)
+		{
+		}
+
+		public void GenerateSourcePlaneItems(string s, string p, string generator, string json)
+		{
+		}
+
+		public void SmoothSourcePlaneItems(string s, string p, List<string> keys, float ratio, int count)
+		{
+		}
+
+		public void SourcePlanePathsToShapes(string s, string p, List<string> keys, float thickness)
 		{
 		}
 	}

@@ -37,6 +37,17 @@ namespace tortario.common
         [JsonProperty("thumbnail_path")]
         public string ThumbnailPath { get; set; }
 
+        [JsonProperty("is_default")]
+        public bool IsDefault { get; set; }
+
+        /// <summary>
+        /// The thumbnail shown for the item: the same value as ThumbnailPath.
+        /// </summary>
+        [JsonIgnore]
+        public string ImagePath { get { return ThumbnailPath; } set { ThumbnailPath = value; } }
+
+        public string WorkingPath { get; set; }
+
         public string InstanceKey { get; set; }
 
         public string LibraryKey { get; set; }
@@ -107,11 +118,11 @@ namespace tortario.common
                 switch(MeshType)
                 {
                     default:
-                    case MeshSourceType.Mesh:
+                    case MeshSourceType.Model:
                         return Constants.Item_Label_Model;
                     case MeshSourceType.Script:
                         return Constants.Item_Label_Script;
-                    case MeshSourceType.Series:
+                    case MeshSourceType.ProductSeries:
                         return Constants.Item_Label_Series;
                     case MeshSourceType.Workplane:
                         return Constants.Item_Label_Workplane;

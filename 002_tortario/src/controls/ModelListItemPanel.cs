@@ -488,7 +488,7 @@ namespace tortario.controls
                     category = "Scripts/" + name;
                     break;
 
-                case MeshSourceType.Series:
+                case MeshSourceType.ProductSeries:
                     category = "Series/" + name;
                     break;
 

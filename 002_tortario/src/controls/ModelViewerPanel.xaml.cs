@@ -194,7 +194,7 @@ namespace tortario.controls
         {
             this.source = source;
 
-            this.source.Key = engine.CreateSource(MeshSourceType.SOURCE_TYPE_MESH, this.source.Key);
+            this.source.Key = engine.CreateSource(MeshSourceType.Model, this.source.Key);
             // An empty key from CreateSource leaves the panel unbound to any view, and nothing is
             // loaded.
             if (!string.IsNullOrEmpty(this.source.Key))

@@ -8,7 +8,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Timers;
-using tortario.common.MeshSources;
 using hosted_controls;
 
 namespace  tortario.controls
@@ -16,7 +15,7 @@ namespace  tortario.controls
     /// <summary>
     /// Interaction logic for SeriesEditorPanel.xaml
     /// </summary>
-    public partial class SeriesEditorPanel : UserControl
+    public partial class SeriesEditorPanel : UserControl, ISourcePanelEvents
     {
         /// <summary>
         /// Used both as the SourceSettings dictionary key and as the engine parameter name.
@@ -353,7 +352,7 @@ namespace  tortario.controls
         {
             this.source = source;
 
-            this.source.Key = engine.CreateSource(MeshSourceType.SERIES, this.source.Key);
+            this.source.Key = engine.CreateSource(MeshSourceType.ProductSeries, this.source.Key);
 
             if (!string.IsNullOrEmpty(this.source.Key))
             {

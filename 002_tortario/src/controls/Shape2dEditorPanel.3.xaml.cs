@@ -471,7 +471,7 @@ namespace tortario.controls
 
         private void ItemControl_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            if (mouseMode == MouseMode.Item)
+            if (mouseMode == MouseMode.Select)
             {
                 if (sender is SvgItemControl)
                 {
@@ -616,7 +616,19 @@ namespace tortario.controls
             // Debug events are switched on in the engine before the window is shown, so it
             // receives output from then on.
             engine.SetSourceParameter(SourceKey, "raise_debug_events", true);
+            // A closed window cannot be shown again, so a new one takes its place.
+            if (textDebugWindowClosed)
+            {
+                textDebugWindow = new TextDebugWindow();
+                textDebugWindow.Closed += TextDebugWindow_Closed;
+                textDebugWindowClosed = false;
+            }
             textDebugWindow.Show();
+        }
+
+        private void TextDebugWindow_Closed(object sender, EventArgs e)
+        {
+            textDebugWindowClosed = true;
         }
 
         private void HideRotationHandle()
@@ -819,7 +831,7 @@ namespace tortario.controls
 
             foreach (string pathKey in pathControls.Keys)
             {
-                SvgPathItemControl control = pathControls[pathKey];
+                SvgPathControl control = pathControls[pathKey];
 
                 if (control.IsSelected)
                 {

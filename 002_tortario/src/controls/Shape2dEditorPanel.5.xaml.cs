@@ -147,7 +147,7 @@
 						return;
 					}
 
-					if (e.Key == Key.E)
+					if (e.Key == Key.E && isWorkplaneSurface)
 					{
 						ExtrudeInWorkplane();
 						return;
@@ -182,7 +182,7 @@
 						return;
 					}
 
-					if (e.Key == Key.O)
+					if (e.Key == Key.O && isWorkplaneSurface)
 					{
 						RevolveInWorkplane();
 						return;

@@ -242,13 +242,15 @@ namespace tortario.controls
 			gridMainLeft.Children.Add(menuShapes);
 			groupShapes = new ModelListGroupPanel();
 			panelShapesHost = new WrapPanel();
-			groupShapes.Content = panelShapesHost;
 			DockPanel.SetDock(groupShapes, Dock.Top);
 			gridMainLeft.Children.Add(groupShapes);
+			DockPanel.SetDock(panelShapesHost, Dock.Top);
+			gridMainLeft.Children.Add(panelShapesHost);
 			groupPlaneItems = new ModelListGroupPanel();
 			svgItemPanel = new SvgItemListPanel();
-			groupPlaneItems.Content = svgItemPanel;
+			DockPanel.SetDock(groupPlaneItems, Dock.Top);
 			gridMainLeft.Children.Add(groupPlaneItems);
+			gridMainLeft.Children.Add(svgItemPanel);
 			gridMain.Children.Add(gridMainLeft);
 
 			// Right side
@@ -404,7 +406,7 @@ namespace tortario.controls
 
 			var rulerTopRow = new DockPanel();
 			DockPanel.SetDock(rulerTopRow, Dock.Top);
-			gridShapesTopSpacer = new Grid { Width = 20 };
+			gridShapesTopSpacer = new Grid { Width = RULER_HEIGHT };
 			DockPanel.SetDock(gridShapesTopSpacer, Dock.Left);
 			rulerTopRow.Children.Add(gridShapesTopSpacer);
 			scrollRulerTop = new ScrollViewer
@@ -412,7 +414,7 @@ namespace tortario.controls
 				HorizontalScrollBarVisibility = ScrollBarVisibility.Hidden,
 				VerticalScrollBarVisibility = ScrollBarVisibility.Disabled
 			};
-			rulerTop = new RulerPanel();
+			rulerTop = new RulerPanel { Height = RULER_HEIGHT };
 			scrollRulerTop.Content = rulerTop;
 			rulerTopRow.Children.Add(scrollRulerTop);
 			panelShapes.Children.Add(rulerTopRow);
@@ -429,7 +431,7 @@ namespace tortario.controls
 				VerticalScrollBarVisibility = ScrollBarVisibility.Hidden
 			};
 			DockPanel.SetDock(scrollRulerLeft, Dock.Left);
-			rulerLeft = new RulerPanel();
+			rulerLeft = new RulerPanel { Orientation = Orientation.Vertical, Width = RULER_HEIGHT };
 			scrollRulerLeft.Content = rulerLeft;
 			panelShapes.Children.Add(scrollRulerLeft);
 
@@ -447,7 +449,7 @@ namespace tortario.controls
 			gridShapes.PreviewMouseDown += gridShapes_PreviewMouseDown;
 			gridShapes.MouseDown += gridShapes_MouseDown;
 
-			canvasLayerUnderlay = new Canvas();
+			canvasLayerUnderlay = new Canvas { IsHitTestVisible = false };
 			underlayTransformZoom = new ScaleTransform();
 			canvasLayerUnderlay.LayoutTransform = underlayTransformZoom;
 			gridShapes.Children.Add(canvasLayerUnderlay);
@@ -585,6 +587,9 @@ namespace tortario.controls
 			textScaleHeight = new TextBlock { Margin = new Thickness(4, 0, 4, 2) };
 			gridScaleDisplay.Children.Add(textScaleHeight);
 			popupScaleDisplay.Child = gridScaleDisplay;
+			NameScope.SetNameScope(popupScaleDisplay, new NameScope());
+			popupScaleDisplay.RegisterName("textScaleWidth", textScaleWidth);
+			popupScaleDisplay.RegisterName("textScaleHeight", textScaleHeight);
 			gridMain.Children.Add(popupScaleDisplay);
 
 			popupMarkerPosition = new Popup();

@@ -1,5 +1,4 @@
 using tortario.common;
-using PrinterKit.PrinterKit.managers;
 using System;
 using System.Runtime;
 using System.Windows;

@@ -109,6 +109,7 @@ namespace tortario.controls
             this.completedActions += "Initialized Vars\n";
             var enumData = Enum.GetValues(typeof(MeshSourceType))
                      .Cast<MeshSourceType>()
+                     .Where(t => t != MeshSourceType.Unknown)
                      .ToList();
             this.completedActions += "Mesh Types\n";
             this.cboSourceTypes.ItemsSource = enumData;
@@ -435,7 +436,7 @@ namespace tortario.controls
 
         private void btnPopupAddModelItem_Click(object sender, RoutedEventArgs e)
         {
-            MeshSourceType meshType = MeshSourceType.ModelDownloaded;
+            MeshSourceType meshType = MeshSourceType.Model;
             // ItemsSource holds the enum values themselves, so SelectedValue is a MeshSourceType.
             // LoadDefaults selects index 0, so a value is present from the start.
             meshType = (MeshSourceType)this.cboSourceTypes.SelectedValue;
@@ -471,13 +472,13 @@ namespace tortario.controls
             // AddGroupIfNotExists or ContainsKey receives null.
             switch (meshType)
             {
-                case MeshSourceType.ModelDownloaded:
+                case MeshSourceType.Model:
                     item.Category = "Models/User";
                     break;
-                case MeshSourceType.ScriptFile:
+                case MeshSourceType.Script:
                     item.Category = "Scripts/User";
                     break;
-                case MeshSourceType.Series:
+                case MeshSourceType.ProductSeries:
                     item.Category = "Series/User";
                     break;
                 case MeshSourceType.Workplane:
@@ -500,17 +501,17 @@ namespace tortario.controls
             // ContainsKey throws ArgumentNullException.
             switch (meshType)
             {
-                case MeshSourceType.ModelDownloaded:
+                case MeshSourceType.Model:
                     item.Key = SourceFactory.GetNextSourceKey(meshType);
                     item.Name = "Model " + SourceFactory.NextSourceId.ToString();
                     item.Category = "Models/User";
                     break;
-                case MeshSourceType.ScriptFile:
+                case MeshSourceType.Script:
                     item.Key = SourceFactory.GetNextSourceKey(meshType);
                     item.Name = "Script " + SourceFactory.NextSourceId.ToString();
                     item.Category = "Scripts/User";
                     break;
-                case MeshSourceType.Series:
+                case MeshSourceType.ProductSeries:
                     item.Key = SourceFactory.GetNextSourceKey(meshType);
                     item.Name = "Series " + SourceFactory.NextSourceId.ToString();
                     item.Category = "Series/User";

@@ -153,6 +153,7 @@ namespace tortario.controls
         private tortario.controls.operations3d.ExtrudeSurfaces3dEditorPanel extrudePanel;
         private tortario.controls.operations3d.RevolveSurfaces3dEditorPanel revolvePanel;
         private TextDebugWindow textDebugWindow;
+        private bool textDebugWindowClosed;
 
         private BitmapImage snapToGridOnImage;
         private BitmapImage snapToGridOffImage;
@@ -361,6 +362,7 @@ namespace tortario.controls
             this.SetGridArea(GRID_WIDTH, GRID_HEIGHT);
 
             this.textDebugWindow = new TextDebugWindow();
+            this.textDebugWindow.Closed += TextDebugWindow_Closed;
 
             // Child windows are closed when the dispatcher shuts down, so they do not outlive the
             // panel's thread.

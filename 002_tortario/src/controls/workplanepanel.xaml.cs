@@ -205,7 +205,7 @@ namespace tortario.controls
             UpdateGridModeStatus(true, "X/Y");
             UpdateGridSnapStatus(true);
             panelProgress.Visibility = Visibility.Collapsed;
-            cmShapeOperations.ContextMenuOpening += cmShapeOperations_ContextMenuOpening;
+            ContextMenuOpening += cmShapeOperations_ContextMenuOpening;
         }
 
         /// <summary>
@@ -600,8 +600,7 @@ namespace tortario.controls
             {
                 if (e.Key == Key.E)
                 {
-                    useMousePosition = false;
-                    operationPanel.PromptOperationParameters(Shape3dOperation.ExtrudeSurfaces);
+                    HandleWorkplaneCommandRequest("e");
                 }
                 else if (e.Key == Key.F)
                 {
@@ -616,8 +615,7 @@ namespace tortario.controls
                     engine.RunViewMethod(viewId, "toggle_hole_workplane_items");
                 } else if (e.Key == Key.O)
                 {
-                    useMousePosition = false;
-                    operationPanel.PromptOperationParameters(Shape3dOperation.RevolveSurfaces);
+                    HandleWorkplaneCommandRequest("o");
                 } else if (e.Key == Key.P)
                 {
                     PromptEditShape();
@@ -696,6 +694,37 @@ namespace tortario.controls
         }
 
         /// <summary>
+        /// Adds or replaces the item's row ("key", "name", "is_visible", "is_hole"), then adds the
+        /// objects of its "shapes" array as rows beneath it.
+        /// </summary>
+        private void LoadWorkplaneTreeItemJson(NewtonJsonLinq.JObject itemObject)
+        {
+            TreeItemState state = new TreeItemState();
+            state.Key = itemObject["key"].ToString();
+            state.Name = itemObject["name"].ToString();
+            state.IsVisible = itemObject.Value<bool?>("is_visible") ?? true;
+            state.IsHole = itemObject.Value<bool>("is_hole");
+            state.Level = 1;
+            TreeViewItem tvi = CreateTreeViewItem(state);
+            if (treeViewItems.ContainsKey(state.Key))
+            {
+                treeView.Items[treeView.Items.IndexOf(treeViewItems[state.Key])] = tvi;
+            }
+            else
+            {
+                treeView.Items.Add(tvi);
+            }
+            treeViewItems[state.Key] = tvi;
+            treeState[state.Key] = state;
+            foreach (NewtonJsonLinq.JObject shapeObject in itemObject.SelectTokens("shapes[*]"))
+            {
+                state.ShapeItemKeys.Add(shapeObject["key"].ToString());
+                LoadWorkplaneTreeShapeItemJson(state.Key, shapeObject);
+            }
+            SetItemSelection(state.Key, selectedItems.Contains(state.Key));
+        }
+
+        /// <summary>
         /// Tag carries the item key that every click and key handler reads back. The row's panel
         /// replaces any earlier panel registered under the same key.
         /// </summary>
@@ -715,7 +744,7 @@ namespace tortario.controls
             treeViewItem.PreviewMouseDown += tvItem_PreviewMouseDown;
             if (treeViewPanels.ContainsKey(state.Key))
             {
-                treeViewPanels[state.Key].Item = state;
+                treeViewPanels[state.Key] = item;
             } else
             {
                 treeViewPanels.Add(state.Key, item);
@@ -1449,7 +1478,8 @@ namespace tortario.controls
         /// Matches PromptEditShape except for the mode, the title and editingItemKey. Cutting
         /// surfaces show "Surface" on the action button; other shapes show their enum name. The
         /// vertical offset is copied from popupAddShapes declared in XAML (40), not from
-        /// popupAddShape built in code. A null panel opens nothing.
+        /// popupAddShape built in code. A null panel opens nothing. Only adding sets the panel's
+        /// default name; an edited shape keeps its own.
         /// </summary>
         private void PromptAddShape(EditorPanel panel, Shape3dType shapeType)
         {
@@ -1949,7 +1979,6 @@ namespace tortario.controls
             if (panel != null)
             {
                 promptShapeType = shapeType;
-                panel.SetDefaultName(shapeType.ToString());
                 panelAddShapeHost.Panel = panel;
                 panelAddShapeHost.ActivateEditMode();
                 panelAddShapeHost.ActionButtonText = string.IsNullOrEmpty(headerText) ?
@@ -2014,8 +2043,8 @@ namespace tortario.controls
                 {
                     if (treeViewItems.ContainsKey(parentKey))
                     {
-                        treeView.Items.Clear();
-                        treeViewItems.Remove(itemKey);
+                        treeView.Items.Remove(treeViewItems[parentKey]);
+                        treeViewItems.Remove(parentKey);
                     }
                     if (treeViewPanels.ContainsKey(parentKey))
                     {
@@ -2150,6 +2179,9 @@ namespace tortario.controls
             treeView.Items.Clear();
             treeState.Clear();
             treeViewItems.Clear();
+            treeViewPanels.Clear();
+            shapeItemLookup.Clear();
+            selectedItems.Clear();
             LoadWorkplaneTree();
         }
 
@@ -2265,7 +2297,7 @@ namespace tortario.controls
             if (common.Settings.IsRegistered)
             {
                 var dialog = new Microsoft.Win32.SaveFileDialog();
-                dialog.DefaultExt = ".ejson";
+                dialog.DefaultExt = ".zip";
                 dialog.Filter = "Editor Workplane Files (*.zip)|*.zip";
                 bool? result = dialog.ShowDialog();
                 if (result == true)
@@ -2803,6 +2835,11 @@ namespace tortario.controls
 
         private void cmiExtrudeClipboardSurfaces_Click(object sender, RoutedEventArgs e)
         {
+            if (!HasClipboardSurface())
+            {
+                HandleWorkplaneCommandRequest("e");
+                return;
+            }
             // Tells operationPanel_OperationSelected to place the result at contextMenuGridPoint.
             useMousePosition = true;
             operationPanel.PromptOperationParameters(Shape3dOperation.ExtrudeSurfaces);
@@ -2810,6 +2847,11 @@ namespace tortario.controls
 
         private void cmiRevolveClipboardSurfaces_Click(object sender, RoutedEventArgs e)
         {
+            if (!HasClipboardSurface())
+            {
+                HandleWorkplaneCommandRequest("o");
+                return;
+            }
             useMousePosition = true;
             operationPanel.PromptOperationParameters(Shape3dOperation.RevolveSurfaces);
         }

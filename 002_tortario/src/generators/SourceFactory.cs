@@ -1,8 +1,3 @@
-using tortario.generators.MeshBuilders;
-using tortario.generators.Shapes;
-using tortario.generators.Workplanes;
-using tortario.generators.Operations;
-using tortario.generators.MeshAnalysis;
 using System.IO;
 
 namespace tortario.generators

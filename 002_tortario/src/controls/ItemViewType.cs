@@ -1,0 +1,9 @@
+namespace tortario.controls
+{
+    public enum ItemViewType
+    {
+        Details,
+        Thumbnails,
+        LargeThumbnails
+    }
+}

@@ -1,0 +1,8 @@
+namespace tortario.controls
+{
+    public enum SearchType
+    {
+        Item,
+        Group
+    }
+}

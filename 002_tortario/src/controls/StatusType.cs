@@ -1,0 +1,10 @@
+namespace tortario.controls
+{
+    public enum StatusType
+    {
+        Info,
+        Message,
+        Warning,
+        Error
+    }
+}
