@@ -51,7 +51,27 @@ namespace hosted_controls
 			EngineEventArgs e = new EngineEventArgs { SenderType = senderType, SenderKey = senderKey, EventType = eventType, EventValue = eventValue };
 			lock (this._EventsLock)
 			{
-				this._Events = this._Events.ContinueWith(t => this.EngineStateUpdated?.Invoke(this, e), TaskScheduler.Default);
+				this._Events = this._Events.ContinueWith(t => this.Deliver(e), TaskScheduler.Default);
+			}
+		}
+
+		// A listener that throws (one subscribed before its source is loaded) does not keep the
+		// event from the others.
+		void Deliver(EngineEventArgs e)
+		{
+			EventHandler<EngineEventArgs> listeners = this.EngineStateUpdated;
+			if (listeners != null)
+			{
+				foreach (EventHandler<EngineEventArgs> listener in listeners.GetInvocationList())
+				{
+					try
+					{
+						listener(this, e);
+					}
+					catch (Exception)
+					{
+					}
+				}
 			}
 		}
 

@@ -91,7 +91,7 @@ namespace tortario.controls.editor
         public override string GetValueJson()
         {
             ApplyValue();
-            return "{ \"key\": " + EscapeString(key) + ", \"value\" : " + value.ToString() + "}";
+            return "{ \"key\": " + EscapeString(key) + ", \"value\" : " + value.ToString(System.Globalization.CultureInfo.InvariantCulture) + "}";
         }
 
         private void ApplyValue()

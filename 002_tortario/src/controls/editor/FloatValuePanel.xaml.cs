@@ -53,9 +53,9 @@ namespace tortario.controls.editor {
         
         public override string GetValueJson() {
             value = ValueFromText(textValue.Text);
-            // Written with the current culture and no format, so the JSON can hold a comma decimal
-            // separator or an exponent form, such as "1E-06" for 0.000001.
-            return value.ToString();
+            // Written with the invariant culture and no format, so the JSON can hold an exponent
+            // form, such as "1E-06" for 0.000001.
+            return value.ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
 
         private float ValueFromText(string valueText) {

@@ -94,7 +94,7 @@ namespace tortario.controls.editor
             // The value is always returned in radians. With degree display on, the text "180"
             // yields about 3.1416.
             value = ValueFromText(textValue.Text, DisplayInDegrees);
-            return value.ToString();
+            return value.ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
 
         private float ValueFromText(string valueText, bool inDegrees)

@@ -107,7 +107,7 @@ namespace tortario.controls.editor
         public override string GetValueJson()
         {
             value = ValueFromText(textValue.Text);
-            return value.ToString();
+            return value.ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
 
         private float ValueFromText(string valueText)

@@ -1,4 +1,5 @@
 using tortario.controls.editor;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 
@@ -124,9 +125,9 @@ namespace tortario.controls.editor
             ApplyValuesFromText(expressionText);
             // Hand-built JSON. Example: fixed 1.5 in radians gives expression_type "fixed",
             // in_degrees false, value 1.5, and the range fields hold whatever was set last.
-            // Numbers use the current culture's ToString, so a culture with a decimal comma would
-            // produce invalid JSON.
-            return "{ \"expression_type\": " + EscapeString(expressionType) + ", \"in_degrees\" : " + (InDegrees ? "true" : "false") + ", \"value\" : " + value.ToString() + ", \"range_start_value\" : " + rangeStartValue.ToString() + ", \"range_end_value\" : " + rangeEndValue.ToString() + "}";
+            // Numbers use the invariant culture, so the JSON stays valid under a decimal-comma
+            // culture.
+            return "{ \"expression_type\": " + EscapeString(expressionType) + ", \"in_degrees\" : " + (InDegrees ? "true" : "false") + ", \"value\" : " + value.ToString(CultureInfo.InvariantCulture) + ", \"range_start_value\" : " + rangeStartValue.ToString(CultureInfo.InvariantCulture) + ", \"range_end_value\" : " + rangeEndValue.ToString(CultureInfo.InvariantCulture) + "}";
         }
 
         private string GetExpressionText()
