@@ -2306,6 +2306,8 @@ namespace tortario.controls
                     if (!string.IsNullOrEmpty(dialogFilename))
                     {
                         engine.RunSourceMethod(source.Key, "save_workplane", dialogFilename);
+                        workplaneName = System.IO.Path.GetFileNameWithoutExtension(dialogFilename);
+                        NotifySourceChange();
                     }
                 }
             } else
