@@ -1,12 +1,13 @@
 // Stand-in for the native mesh and OpenGL engine, which is not rebuilt here. It builds no geometry
-// and draws nothing: it keeps the sources, parameters, planes, plane items and paths and workplane
-// items the program hands it, and raises the events the program waits for. Events are raised in
-// order on a worker thread, as the engine raises them off the UI thread. Every other call does
-// nothing.
+// and draws every plane item as the same box: it keeps the sources, parameters, planes, plane items
+// and paths, the copied plane items and paths and workplane items the program hands it, and raises
+// the events the program waits for. Events are raised in order on a worker thread, as the engine
+// raises them off the UI thread. Every other call does nothing.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 
@@ -146,6 +147,17 @@ namespace hosted_controls
 			item.Width = ReadFloat(values, "width", item.Width);
 			item.Height = ReadFloat(values, "height", item.Height);
 			item.Rotation = ReadFloat(values, "rotation", item.Rotation);
+		}
+
+		// The item's JSON, which its edit dialog opens on, follows a move, turn or rename.
+		static void WriteItem(PlaneItemState item)
+		{
+			JsonObject values = JsonNode.Parse(item.JsonText).AsObject();
+			values["x"] = item.X;
+			values["y"] = item.Y;
+			values["rotation"] = item.Rotation;
+			values["name"] = item.Name;
+			item.JsonText = values.ToJsonString();
 		}
 
 		// Points come as x1/y1, x2/y2 and so on; when the JSON holds any, they replace the old ones.
@@ -569,9 +581,12 @@ namespace hosted_controls
 		{
 		}
 
+		// Every item is drawn as the same plain box, 2 by 2 units unless its JSON gives a size.
+		const string ItemSvgText = "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"64\" height=\"64\"><rect x=\"1\" y=\"1\" width=\"62\" height=\"62\" fill=\"#F7F7F7\" stroke=\"#444444\" stroke-width=\"2\"/></svg>";
+
 		public void AddSourcePlaneItem(string s, string p, string json)
 		{
-			PlaneItemState item = new PlaneItemState { Key = this.NextKey("PLANE_ITEM-") };
+			PlaneItemState item = new PlaneItemState { Key = this.NextKey("PLANE_ITEM-"), SvgText = ItemSvgText, Width = 2, Height = 2 };
 			ReadItem(item, json);
 			this.GetPlane(s, p).Items.Add(item.Key, item);
 			this.RaisePlane(p, "PLANE_ITEM_ADDED", item.Key);
@@ -605,6 +620,7 @@ namespace hosted_controls
 			if (this.GetPlane(s, p).Items.TryGetValue(key, out item))
 			{
 				change(item);
+				WriteItem(item);
 				this.RaisePlane(p, "PLANE_ITEM_UPDATED", key);
 			}
 		}
@@ -633,8 +649,9 @@ namespace hosted_controls
 		{
 			this.UpdateItem(s, p, key, item =>
 			{
-				item.X = box.X;
-				item.Y = box.Y;
+				// The box is given by its lower corner; the item keeps its centre.
+				item.X = box.X + box.Width * 0.5f;
+				item.Y = box.Y + box.Height * 0.5f;
 				item.Width = box.Width;
 				item.Height = box.Height;
 			});
@@ -707,28 +724,79 @@ namespace hosted_controls
 			return "";
 		}
 
+		// Copies of the items and paths last copied, as they were then.
+		List<PlaneItemState> _ClipboardItems = new List<PlaneItemState>();
+		List<PlanePathState> _ClipboardPaths = new List<PlanePathState>();
+
+		// The middle of the box around the points; 0, 0 for none.
+		static PointState Middle(List<PointState> points)
+		{
+			PointState middle = new PointState();
+			if (points.Count > 0)
+			{
+				middle.X = (points.Min(point => point.X) + points.Max(point => point.X)) / 2;
+				middle.Y = (points.Min(point => point.Y) + points.Max(point => point.Y)) / 2;
+			}
+			return middle;
+		}
+
 		public void ClipboardCopySourcePlaneItems(string s, string p, List<string> keys)
 		{
+			PlaneState plane = this.GetPlane(s, p);
+			this._ClipboardItems = keys.FindAll(plane.Items.ContainsKey).ConvertAll(key => CopyItem(plane.Items[key]));
 		}
 
 		public void ClipboardCopySourcePlanePaths(string s, string p, List<string> keys)
 		{
+			PlaneState plane = this.GetPlane(s, p);
+			this._ClipboardPaths = keys.FindAll(plane.Paths.ContainsKey).ConvertAll(key => CopyPath(plane.Paths[key]));
 		}
 
 		public void ClipboardPasteSourcePlaneItems(string s, string p, float x, float y, bool shiftCopyDrag)
 		{
+			this.ClipboardPasteSourcePlaneItems(s, p, s, p, x, y);
 		}
 
+		/// <summary>
+		/// Adds copies of the copied items under new keys, moved so that the middle of their
+		/// centres lies at x, y. Paths paste the same way.
+		/// </summary>
 		public void ClipboardPasteSourcePlaneItems(string fromS, string fromP, string s, string p, float x, float y)
 		{
+			PointState middle = Middle(this._ClipboardItems.ConvertAll(item => new PointState { X = item.X, Y = item.Y }));
+			foreach (PlaneItemState copied in this._ClipboardItems)
+			{
+				PlaneItemState item = CopyItem(copied);
+				item.Key = this.NextKey("PLANE_ITEM-");
+				item.X += x - middle.X;
+				item.Y += y - middle.Y;
+				WriteItem(item);
+				this.GetPlane(s, p).Items.Add(item.Key, item);
+				this.RaisePlane(p, "PLANE_ITEM_ADDED", item.Key);
+			}
 		}
 
 		public void ClipboardPasteSourcePlanePaths(string s, string p, float x, float y)
 		{
+			this.ClipboardPasteSourcePlanePaths(s, p, s, p, x, y);
 		}
 
 		public void ClipboardPasteSourcePlanePaths(string fromS, string fromP, string s, string p, float x, float y)
 		{
+			PointState middle = Middle(this._ClipboardPaths.SelectMany(path => path.Points).ToList());
+			foreach (PlanePathState copied in this._ClipboardPaths)
+			{
+				PlanePathState path = CopyPath(copied);
+				path.Key = this.NextKey("PLANE_PATH-");
+				path.SourceKey = s;
+				foreach (PointState point in path.Points)
+				{
+					point.X += x - middle.X;
+					point.Y += y - middle.Y;
+				}
+				this.GetPlane(s, p).Paths.Add(path.Key, path);
+				this.RaisePlane(p, "PLANE_PATH_ADDED", path.Key);
+			}
 		}
 
 		public void CenterSourcePlaneItems(string s, string p, List<string> keys, float x, float y)
