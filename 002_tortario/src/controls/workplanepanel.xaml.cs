@@ -1584,6 +1584,7 @@ namespace tortario.controls
         public void LoadSource(WorkplaneSource source)
         {
             this.source = source;
+            workplaneName = source.Name;
             this.source.Key = engine.CreateSource(MeshSourceType.Workplane, this.source.Key);
             if (!string.IsNullOrEmpty(this.source.Key))
             {
@@ -2183,6 +2184,7 @@ namespace tortario.controls
             shapeItemLookup.Clear();
             selectedItems.Clear();
             LoadWorkplaneTree();
+            NotifySourceChange();
         }
 
         /// <summary>
@@ -2306,7 +2308,7 @@ namespace tortario.controls
                     if (!string.IsNullOrEmpty(dialogFilename))
                     {
                         engine.RunSourceMethod(source.Key, "save_workplane", dialogFilename);
-                        workplaneName = System.IO.Path.GetFileNameWithoutExtension(dialogFilename);
+                        workplaneName = System.IO.Path.GetFileName(dialogFilename);
                         NotifySourceChange();
                     }
                 }
@@ -2326,6 +2328,7 @@ namespace tortario.controls
                 bool? result = dialog.ShowDialog();
                 if (result == true)
                 {
+                    workplaneName = System.IO.Path.GetFileName(dialog.FileName);
                     LoadWorkplaneFromFile(dialog.FileName);
                 }
             }
