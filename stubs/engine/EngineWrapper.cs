@@ -1,7 +1,7 @@
 // Stand-in for the native mesh and OpenGL engine, which is not rebuilt here. It builds no geometry
 // and draws every plane item as the same box: it keeps the sources, parameters, planes, plane items
-// and paths, the copied plane items and paths and workplane items the program hands it, and raises
-// the events the program waits for. Events are raised in order on a worker thread, as the engine
+// and paths, the copied plane items and paths, the workplane items with their flags and the items
+// selected in each view that the program hands it, and raises the events the program waits for. Events are raised in order on a worker thread, as the engine
 // raises them off the UI thread. Every other call does nothing.
 using System;
 using System.Collections.Concurrent;
@@ -44,6 +44,9 @@ namespace hosted_controls
 		int _LastKey;
 		Task _Events = Task.CompletedTask;
 		object _EventsLock = new object();
+		// View id to the source shown in it, and to the workplane items selected in it.
+		ConcurrentDictionary<int, string> _ViewSources = new ConcurrentDictionary<int, string>();
+		ConcurrentDictionary<int, List<string>> _ViewSelections = new ConcurrentDictionary<int, List<string>>();
 
 		public event EventHandler<EngineEventArgs> EngineStateUpdated;
 
@@ -256,6 +259,7 @@ namespace hosted_controls
 
 		public void AddSourceToView(string s, int viewId)
 		{
+			this._ViewSources[viewId] = s;
 		}
 
 		/// <summary>
@@ -313,6 +317,10 @@ namespace hosted_controls
 		{
 			if (method == "delete_workplane_item" && this.GetSource(s).WorkplaneItems.Remove(value))
 			{
+				foreach (List<string> selected in this._ViewSelections.Values)
+				{
+					selected.Remove(value);
+				}
 				this.Raise("SOURCE", s, "WORKPLANE_ITEM_REMOVED", value);
 			}
 			this.RunSourceMethod(s, method);
@@ -327,25 +335,62 @@ namespace hosted_controls
 		{
 		}
 
+		/// <summary>
+		/// "edit" asks the view's source to edit the item selected alone in the view; the toggle
+		/// methods flip the visible or hole flag of each item selected in the view.
+		/// </summary>
 		public void RunViewMethod(int viewId, string method)
 		{
+			string s;
+			List<string> selected;
+			string itemKey = this.GetViewParameter(viewId, "single_selected_item_key");
+			if (this._ViewSources.TryGetValue(viewId, out s) && this._ViewSelections.TryGetValue(viewId, out selected))
+			{
+				if (method == "edit" && itemKey != "")
+				{
+					this.Raise("SOURCE", s, "MODIFY_WORKPLANE_ITEM_REQUESTED", itemKey);
+				}
+				string flag = method == "toggle_visible_workplane_items" ? "is_visible" : method == "toggle_hole_workplane_items" ? "is_hole" : "";
+				if (flag != "")
+				{
+					foreach (string key in selected)
+					{
+						bool value = JsonNode.Parse(this.GetSourceWorkplaneItemJson(s, key))[flag].GetValue<bool>();
+						this.UpdateWorkplaneItem(s, key, new JsonObject { [flag] = !value }.ToJsonString());
+					}
+				}
+			}
 		}
 
 		public void RunViewMethod(int viewId, string method, string value)
 		{
 		}
 
+		/// <summary>
+		/// "single_selected_item_key" is the item selected in the view when it is the only one, else
+		/// ""; other names give "".
+		/// </summary>
 		public string GetViewParameter(int viewId, string name)
 		{
-			return "";
+			List<string> selected;
+			return name == "single_selected_item_key" && this._ViewSelections.TryGetValue(viewId, out selected) && selected.Count == 1 ? selected[0] : "";
 		}
 
 		public void UpdateViewSettings(int viewId, string name, string json)
 		{
 		}
 
+		/// <summary>
+		/// The edited properties (name, flags, …) go to the item selected alone in the view.
+		/// </summary>
 		public void UpdateViewEditedProperties(int viewId, string json)
 		{
+			string s;
+			string itemKey = this.GetViewParameter(viewId, "single_selected_item_key");
+			if (itemKey != "" && this._ViewSources.TryGetValue(viewId, out s))
+			{
+				this.UpdateWorkplaneItem(s, itemKey, json);
+			}
 		}
 
 		public Vec3State GetViewScreenspaceTranslation(int viewId, float x, float y)
@@ -406,17 +451,34 @@ namespace hosted_controls
 
 		public void EditSourceWorkplaneItem(string s, string itemKey, string command, string json)
 		{
-			Source source = this.GetSource(s);
-			if (source.WorkplaneItems.ContainsKey(itemKey))
+			string[] item;
+			if (this.GetSource(s).WorkplaneItems.TryGetValue(itemKey, out item))
 			{
-				source.WorkplaneItems[itemKey] = new[] { command, json };
+				item[0] = command;
+			}
+			this.UpdateWorkplaneItem(s, itemKey, json);
+		}
+
+		// The values of json replace or join those of the item's JSON, and the item is reported
+		// updated.
+		void UpdateWorkplaneItem(string s, string itemKey, string json)
+		{
+			string[] item;
+			if (this.GetSource(s).WorkplaneItems.TryGetValue(itemKey, out item))
+			{
+				JsonObject values = JsonNode.Parse(item[1]).AsObject();
+				foreach (KeyValuePair<string, JsonNode> value in JsonNode.Parse(json).AsObject())
+				{
+					values[value.Key] = value.Value == null ? null : value.Value.DeepClone();
+				}
+				item[1] = values.ToJsonString();
 				this.Raise("SOURCE", s, "WORKPLANE_ITEM_UPDATED", itemKey);
 			}
 		}
 
 		/// <summary>
-		/// The item's JSON as it was handed over, with its key and the visible and hole flags; ""
-		/// for an unknown key.
+		/// The item's JSON as it was handed over or last changed, with its key and the visible and
+		/// hole flags (visible and solid unless changed); "" for an unknown key.
 		/// </summary>
 		public string GetSourceWorkplaneItemJson(string s, string itemKey)
 		{
@@ -427,8 +489,8 @@ namespace hosted_controls
 			}
 			JsonObject json = JsonNode.Parse(item[1]).AsObject();
 			json["key"] = itemKey;
-			json["is_visible"] = true;
-			json["is_hole"] = false;
+			json["is_visible"] ??= true;
+			json["is_hole"] ??= false;
 			return json.ToJsonString();
 		}
 
@@ -442,16 +504,46 @@ namespace hosted_controls
 			return name == "initial_type" ? item[0] : name == "initial_json" ? item[1] : "";
 		}
 
+		/// <summary>
+		/// An item selected alone has its properties shown.
+		/// </summary>
 		public void SelectWorkplaneItem(int viewId, string itemKey, bool singleSelect)
 		{
+			string s;
+			List<string> selected = this._ViewSelections.GetOrAdd(viewId, id => new List<string>());
+			if (singleSelect)
+			{
+				selected.Clear();
+			}
+			if (!selected.Contains(itemKey))
+			{
+				selected.Add(itemKey);
+			}
+			if (selected.Count == 1 && this._ViewSources.TryGetValue(viewId, out s))
+			{
+				this.Raise("VIEW", viewId.ToString(), "PROPERTIES_UPDATED", this.GetSourceWorkplaneItemJson(s, itemKey));
+			}
 		}
 
 		public void DeselectWorkplaneItem(int viewId, string itemKey)
 		{
+			List<string> selected;
+			if (this._ViewSelections.TryGetValue(viewId, out selected))
+			{
+				selected.Remove(itemKey);
+			}
 		}
 
+		/// <summary>
+		/// "setisvisible" and "setishole" set the item's flag from json.
+		/// </summary>
 		public void OperateWorkplaneItem(int viewId, string op, string itemKey, string json)
 		{
+			string s;
+			if ((op == "setisvisible" || op == "setishole") && this._ViewSources.TryGetValue(viewId, out s))
+			{
+				this.UpdateWorkplaneItem(s, itemKey, json);
+			}
 		}
 
 		public void OperateSelectedWorkplaneItems(int viewId, string op, string json)
