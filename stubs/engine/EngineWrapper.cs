@@ -152,12 +152,14 @@ namespace hosted_controls
 			item.Rotation = ReadFloat(values, "rotation", item.Rotation);
 		}
 
-		// The item's JSON, which its edit dialog opens on, follows a move, turn or rename.
+		// The item's JSON, which its edit dialog opens on, follows a move, resize, turn or rename.
 		static void WriteItem(PlaneItemState item)
 		{
 			JsonObject values = JsonNode.Parse(item.JsonText).AsObject();
 			values["x"] = item.X;
 			values["y"] = item.Y;
+			values["width"] = item.Width;
+			values["height"] = item.Height;
 			values["rotation"] = item.Rotation;
 			values["name"] = item.Name;
 			item.JsonText = values.ToJsonString();

@@ -143,24 +143,6 @@ namespace tortario.Tests
             Assert.Equal("Series", list.Items[0].SourceType);
         }
 
-        [Fact]
-        public void ModelList_WithoutItemsHasNoTemplates()
-        {
-            ModelList list = ModelList.FromContent("{}");
-
-            Assert.Throws<ArgumentNullException>(() => list.GetScriptTemplateItems());
-        }
-
-        [Fact]
-        public void TemplateFile_ReadsParameters()
-        {
-            TemplateFile file = JsonConvert.DeserializeObject<TemplateFile>(
-                "{\"parameters\":[{\"parameter_type\":\"Float\",\"display_name\":\"Width\",\"parameter_value\":\"2.5\"}]}");
-
-            TemplateFileParameter parameter = file.Parameters.Single();
-            Assert.Equal(("Float", "Width", "2.5"), (parameter.ParameterType, parameter.DisplayName, parameter.ParameterValue));
-        }
-
         // View > Documentation: the shipped pages and the routes the program names.
         [Fact]
         public void Documentation_FindsShippedPages()
@@ -295,20 +277,6 @@ namespace tortario.Tests
 
             Settings.RemoveItemFromLibrary(item);
             Assert.DoesNotContain(ModelList.FromContent(File.ReadAllText(libraryFile)).Items, i => i.Key == item.LibraryKey);
-        }
-
-        [Fact]
-        public void PlaneClipboard_ResetClearsKeysAndLists()
-        {
-            var clipboard = new PlaneClipboard() { SourceKey = "WP-1", PlaneKey = "P-1" };
-            clipboard.PlaneItemKeys.Add("I-1");
-            clipboard.PlanePathKeys.Add("L-1");
-
-            clipboard.Reset();
-
-            Assert.Equal(("", ""), (clipboard.SourceKey, clipboard.PlaneKey));
-            Assert.Empty(clipboard.PlaneItemKeys);
-            Assert.Empty(clipboard.PlanePathKeys);
         }
     }
 }

@@ -153,7 +153,7 @@ namespace tortario.controls
                 documentationFiles = new DocumentationFiles();
             }
 
-            string documentRoute = string.IsNullOrEmpty(route) ? documentationFiles.HomePageRoute : route.ToLower();
+            string documentRoute = string.IsNullOrEmpty(route) ? documentationFiles.HomePageRoute : route;
             string html = Markdig.Markdown.ToHtml(documentationFiles.GetRouteMarkdown(documentRoute));
 
             // NavigateToString writes UTF-8 and throws on an empty string.

@@ -82,10 +82,7 @@ namespace tortario.controls
             this.runImage = new BitmapImage(new Uri(Path.Combine(imagePath, "ic_play_arrow_white_24dp.png")));
             this.stopImage = new BitmapImage(new Uri(Path.Combine(imagePath, "ic_stop_white_24dp.png")));
 
-            if (Settings.UserSettings.ScriptFontSize > 0)
-            {
-                this.editor.FontSize = Settings.UserSettings.ScriptFontSize;
-            }
+            this.editor.FontSize = Settings.UserSettings.ScriptFontSize;
             this.lineHighlightRenderer = new LineHighlightRenderer();
             this.editor.TextArea.TextView.BackgroundRenderers.Add(this.lineHighlightRenderer);
             this.findReplacePanel.CloseClicked += findReplacePanel_CloseClicked;
@@ -150,7 +147,7 @@ namespace tortario.controls
 
         private void Engine_EngineStateUpdated(object sender, EngineEventArgs e)
         {
-            if (this.source != null && e.SenderKey == this.source.Key && e.SenderType == "SOURCE")
+            if (e.SenderKey == this.source.Key && e.SenderType == "SOURCE")
             {
                 switch (e.EventType)
                 {
@@ -204,7 +201,7 @@ namespace tortario.controls
         /// </summary>
         private void ShowErrorLine(string message)
         {
-            Match match = Regex.Match(message ?? "", @":(\d+):");
+            Match match = Regex.Match(message, @":(\d+):");
             int lineNumber;
             if (match.Success && int.TryParse(match.Groups[1].Value, out lineNumber))
             {
@@ -255,7 +252,7 @@ namespace tortario.controls
         /// </summary>
         private void RunScriptAsync()
         {
-            if (this.isRunning || this.source == null)
+            if (this.isRunning)
             {
                 return;
             }
@@ -403,7 +400,7 @@ namespace tortario.controls
             window.Panel = this.settingsPanel;
             bool? dialogResult = window.ShowDialog();
             window.ClearPanel();
-            if (dialogResult == true && this.source != null)
+            if (dialogResult == true)
             {
                 this.engine.SetSourceParameter(this.source.Key, "log_output", this.settingsPanel.LogOutput);
             }

@@ -34,27 +34,17 @@ namespace tortario.controls.workplane
         public ScriptConsolePanel()
         {
             InitializeComponent();
-            if (Settings.UserSettings.ScriptFontSize > 0)
-            {
-                editor.FontSize = Settings.UserSettings.ScriptFontSize;
-            }
+            editor.FontSize = Settings.UserSettings.ScriptFontSize;
             optionsPanel = new ScriptConsoleEditorPanel();
         }
 
         private void StoreScriptText()
         {
-            if (Engine != null && Source != null)
-            {
-                Engine.SetSourceParameter(Source.Key, "backend_script_text", editor.Text);
-            }
+            Engine.SetSourceParameter(Source.Key, "backend_script_text", editor.Text);
         }
 
         private void RunScript()
         {
-            if (Engine == null)
-            {
-                return;
-            }
             StoreScriptText();
             string key = BackendScriptSourceKey;
             Engine.SetSourceParameter(key, "drop_shapes", optionsPanel.DropShapes);
