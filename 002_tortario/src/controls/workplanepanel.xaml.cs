@@ -702,7 +702,7 @@ namespace tortario.controls
             TreeItemState state = new TreeItemState();
             state.Key = itemObject["key"].ToString();
             state.Name = itemObject["name"].ToString();
-            state.IsVisible = itemObject.Value<bool?>("is_visible") ?? true;
+            state.IsVisible = itemObject.Value<bool>("is_visible");
             state.IsHole = itemObject.Value<bool>("is_hole");
             state.Level = 1;
             TreeViewItem tvi = CreateTreeViewItem(state);
