@@ -184,9 +184,15 @@ namespace hosted_controls
 			}
 		}
 
+		// The plane's source also hears that the plane changed: a series keeps a copy of each plane
+		// in its list, which its 2D editor opens on.
 		void RaisePlane(string p, string eventType, string key)
 		{
 			this.Raise("PLANE", p, eventType, key);
+			foreach (string s in this._Sources.Keys.Where(s => this._Sources[s].Planes.ContainsKey(p)))
+			{
+				this.Raise("SOURCE", s, "SOURCE_PLANE_UPDATED", p);
+			}
 		}
 
 		public void SetAppPaths(AppPathsState paths)
@@ -633,8 +639,28 @@ namespace hosted_controls
 			}
 		}
 
+		/// <summary>
+		/// The items and paths of toP are replaced by copies of those of fromP, under new keys.
+		/// </summary>
 		public void PasteSourcePlane(string s, string fromP, string toP, bool value)
 		{
+			PlaneState from = CopyPlane(this.GetPlane(s, fromP));
+			PlaneState to = this.GetPlane(s, toP);
+			to.Items.Clear();
+			to.Paths.Clear();
+			foreach (PlaneItemState item in from.Items.Values)
+			{
+				PlaneItemState copy = CopyItem(item);
+				copy.Key = this.NextKey("PLANE_ITEM-");
+				to.Items.Add(copy.Key, copy);
+			}
+			foreach (PlanePathState path in from.Paths.Values)
+			{
+				PlanePathState copy = CopyPath(path);
+				copy.Key = this.NextKey("PLANE_PATH-");
+				to.Paths.Add(copy.Key, copy);
+			}
+			this.Raise("SOURCE", s, "SOURCE_PLANE_UPDATED", toP);
 		}
 
 		public void SaveSourcePlane(string s, string p, string file)
