@@ -600,16 +600,22 @@ namespace hosted_controls
 			this.Raise("SOURCE", s, "SOURCE_PLANE_ADDED", plane.Key);
 		}
 
+		// Each plane's OrderIndex is its place in the source's order.
+		static void Renumber(Source source)
+		{
+			for (int index = 0; index < source.PlaneOrder.Count; index++)
+			{
+				source.Planes[source.PlaneOrder[index]].OrderIndex = index;
+			}
+		}
+
 		public void RemoveSourcePlane(string s, string p)
 		{
 			Source source = this.GetSource(s);
 			if (source.Planes.Remove(p))
 			{
 				source.PlaneOrder.Remove(p);
-				for (int index = 0; index < source.PlaneOrder.Count; index++)
-				{
-					source.Planes[source.PlaneOrder[index]].OrderIndex = index;
-				}
+				Renumber(source);
 				this.Raise("SOURCE", s, "SOURCE_PLANE_REMOVED", p);
 			}
 		}
@@ -631,16 +637,14 @@ namespace hosted_controls
 			{
 				source.PlaneOrder.RemoveAt(index);
 				source.PlaneOrder.Insert(Math.Clamp(index + delta, 0, source.PlaneOrder.Count), p);
-				for (index = 0; index < source.PlaneOrder.Count; index++)
-				{
-					source.Planes[source.PlaneOrder[index]].OrderIndex = index;
-				}
+				Renumber(source);
 				this.Raise("SOURCE", s, "SOURCE_PLANE_UPDATED", p);
 			}
 		}
 
 		/// <summary>
-		/// The items and paths of toP are replaced by copies of those of fromP, under new keys.
+		/// The items and paths of toP are replaced by copies of those of fromP, under new keys. The
+		/// copy is taken first, so a plane pasted onto itself keeps its content.
 		/// </summary>
 		public void PasteSourcePlane(string s, string fromP, string toP, bool value)
 		{
@@ -650,15 +654,13 @@ namespace hosted_controls
 			to.Paths.Clear();
 			foreach (PlaneItemState item in from.Items.Values)
 			{
-				PlaneItemState copy = CopyItem(item);
-				copy.Key = this.NextKey("PLANE_ITEM-");
-				to.Items.Add(copy.Key, copy);
+				item.Key = this.NextKey("PLANE_ITEM-");
+				to.Items.Add(item.Key, item);
 			}
 			foreach (PlanePathState path in from.Paths.Values)
 			{
-				PlanePathState copy = CopyPath(path);
-				copy.Key = this.NextKey("PLANE_PATH-");
-				to.Paths.Add(copy.Key, copy);
+				path.Key = this.NextKey("PLANE_PATH-");
+				to.Paths.Add(path.Key, path);
 			}
 			this.Raise("SOURCE", s, "SOURCE_PLANE_UPDATED", toP);
 		}
