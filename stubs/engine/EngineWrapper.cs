@@ -513,7 +513,7 @@ namespace hosted_controls
 		}
 
 		/// <summary>
-		/// An item selected alone has its properties shown.
+		/// The view hears of the new selection; an item selected alone has its properties shown.
 		/// </summary>
 		public void SelectWorkplaneItem(int viewId, string itemKey, bool singleSelect)
 		{
@@ -522,11 +522,13 @@ namespace hosted_controls
 			if (singleSelect)
 			{
 				selected.Clear();
+				this.Raise("VIEW", viewId.ToString(), "WORKPLANE_CLEAR_SELECTIONS", "");
 			}
 			if (!selected.Contains(itemKey))
 			{
 				selected.Add(itemKey);
 			}
+			this.Raise("VIEW", viewId.ToString(), "WORKPLANE_ITEM_SELECTED", EventValues.Pack(new Dictionary<string, string> { { "key", itemKey }, { "single_select", singleSelect ? "true" : "false" } }));
 			if (selected.Count == 1 && this._ViewSources.TryGetValue(viewId, out s))
 			{
 				this.Raise("VIEW", viewId.ToString(), "PROPERTIES_UPDATED", this.GetSourceWorkplaneItemJson(s, itemKey));
@@ -540,6 +542,7 @@ namespace hosted_controls
 			{
 				selected.Remove(itemKey);
 			}
+			this.Raise("VIEW", viewId.ToString(), "WORKPLANE_ITEM_DESELECTED", itemKey);
 		}
 
 		/// <summary>
