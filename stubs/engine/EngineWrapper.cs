@@ -184,6 +184,19 @@ namespace hosted_controls
 			}
 		}
 
+		// The path's JSON, which its edit dialog opens on, follows a change of its points or name.
+		static void WritePath(PlanePathState path)
+		{
+			JsonObject values = JsonNode.Parse(path.JsonText).AsObject();
+			for (int index = 0; index < path.Points.Count; index++)
+			{
+				values["x" + (index + 1)] = path.Points[index].X;
+				values["y" + (index + 1)] = path.Points[index].Y;
+			}
+			values["name"] = path.Name;
+			path.JsonText = values.ToJsonString();
+		}
+
 		// The plane's source also hears that the plane changed: a series keeps a copy of each plane
 		// in its list, which its 2D editor opens on.
 		void RaisePlane(string p, string eventType, string key)
@@ -756,6 +769,7 @@ namespace hosted_controls
 			if (this.GetPlane(s, p).Paths.TryGetValue(key, out path))
 			{
 				change(path);
+				WritePath(path);
 				this.RaisePlane(p, "PLANE_PATH_UPDATED", key);
 			}
 		}
@@ -919,6 +933,7 @@ namespace hosted_controls
 					point.X += x - middle.X;
 					point.Y += y - middle.Y;
 				}
+				WritePath(path);
 				this.GetPlane(s, p).Paths.Add(path.Key, path);
 				this.RaisePlane(p, "PLANE_PATH_ADDED", path.Key);
 			}

@@ -211,6 +211,14 @@ namespace tortario.controls
                     SvgItem svgItem = items[item.Key];
                     EditItem(svgItem);
                 }
+                else if (pathControls.ContainsKey(item.Key))
+                {
+                    string planePathKey = paths[item.Key].MappedPlanePathKey;
+                    PlanePathState pathState = engine.GetSourcePlanePathState(SourceKey, plane.Key, planePathKey);
+                    PathType pathType;
+                    Enum.TryParse<PathType>(pathState.PathType, true, out pathType);
+                    PromptEditPathType(pathType, planePathKey, pathState.JsonText);
+                }
             }
         }
 

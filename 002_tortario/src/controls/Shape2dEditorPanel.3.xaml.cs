@@ -1092,8 +1092,9 @@ namespace tortario.controls
         {
             if (!popupActive)
             {
-                // Delete and Backspace remove both selected items and selected paths.
-                if (e.Key == Key.Delete || e.Key == Key.Back)
+                // Delete and Backspace remove both selected items and selected paths, unless typed
+                // into a TextBox.
+                if ((e.Key == Key.Delete || e.Key == Key.Back) && (e.OriginalSource as TextBox) == null)
                 {
                     DeleteSelectedItems();
                     DeleteSelectedPaths();
