@@ -265,7 +265,7 @@ namespace tortario.Tests
         }
 
         [Fact]
-        public void Library_SaveKeepsOneEntryPerKeyAndRemoveDropsIt()
+        public void Library_SaveKeepsOneEntryPerKeyIsListedAtStartAndRemoveDropsIt()
         {
             InitOnShippedFiles();
             var item = new ModelListItem() { Name = "Part", MeshType = MeshSourceType.Model, Category = "Models/Library" };
@@ -274,6 +274,10 @@ namespace tortario.Tests
             item.LibraryKey = Settings.SaveItemToLibrary(item);
             Assert.Equal(item.LibraryKey, Settings.SaveItemToLibrary(item));
             Assert.Single(ModelList.FromContent(File.ReadAllText(libraryFile)).Items, i => i.Key == item.LibraryKey);
+
+            // The next start lists it under its library key.
+            InitOnShippedFiles();
+            Assert.Single(Settings.ModelList.Items, i => i.LibraryKey == item.LibraryKey && i.Category == "Models/Library" && i.IsDefault);
 
             Settings.RemoveItemFromLibrary(item);
             Assert.DoesNotContain(ModelList.FromContent(File.ReadAllText(libraryFile)).Items, i => i.Key == item.LibraryKey);

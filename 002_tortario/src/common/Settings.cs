@@ -8,8 +8,9 @@ using System.Linq;
 namespace tortario.common
 {
     /// <summary>
-    /// State the whole program shares. Init reads the model list shipped beside the executable, the
-    /// user settings (the shipped defaults until the user saves his own) and the font folders.
+    /// State the whole program shares. Init reads the model list shipped beside the executable with
+    /// the items saved to the library, the user settings (the shipped defaults until the user saves
+    /// his own) and the font folders.
     /// Until Init runs every member holds an empty default, except AppPaths, which is null.
     /// </summary>
     public static class Settings
@@ -48,6 +49,13 @@ namespace tortario.common
             userSettingsPath = Path.Combine(userFolder, USER_SETTINGS_FILE);
 
             ModelList = LoadModelList(rootFolder);
+            // Items saved to the library come back under their library key, listed like the defaults.
+            foreach (ModelListItem item in LoadLibrary().Items)
+            {
+                item.LibraryKey = item.Key;
+                item.IsDefault = true;
+                ModelList.Items.Add(item);
+            }
             UserSettings = LoadUserSettings();
             LoadFonts();
         }

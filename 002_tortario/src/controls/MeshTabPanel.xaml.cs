@@ -1,4 +1,5 @@
 using hosted_controls;
+using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
 using tortario.common;
@@ -16,8 +17,12 @@ namespace tortario.controls
 
         private EngineWrapper engine;
         private Dictionary<string, TabItem> sourceTabs;
+        // The Source each panel was given, whose name the panel reports on its next change.
+        private Dictionary<string, Source> sources;
         private TabItem documentationTab;
         private WebBrowser documentationBrowser;
+        private TextBox documentationSearchBox;
+        private StackPanel documentationEntries;
         private DocumentationFiles documentationFiles;
 
         public event SourceChangedHandler SourceChanged;
@@ -35,6 +40,7 @@ namespace tortario.controls
         {
             InitializeComponent();
             sourceTabs = new Dictionary<string, TabItem>();
+            sources = new Dictionary<string, Source>();
         }
 
         /// <summary>
@@ -89,6 +95,7 @@ namespace tortario.controls
             tab.Tag = source.Key;
             tab.Content = panel;
             sourceTabs[source.Key] = tab;
+            sources[source.Key] = source;
 
             tabControlSources.Items.Add(tab);
             tabControlSources.SelectedItem = tab;
@@ -103,6 +110,7 @@ namespace tortario.controls
             {
                 tabControlSources.Items.Remove(sourceTabs[sourceKey]);
                 sourceTabs.Remove(sourceKey);
+                sources.Remove(sourceKey);
             }
         }
 
@@ -111,6 +119,7 @@ namespace tortario.controls
             if (sourceTabs.ContainsKey(sourceKey))
             {
                 sourceTabs[sourceKey].Header = name;
+                sources[sourceKey].Name = name;
             }
         }
 
@@ -129,16 +138,29 @@ namespace tortario.controls
 
         /// <summary>
         /// Runs in the MainWindow constructor, so the documentation files are read only when a page
-        /// is first shown.
+        /// is first shown. The search box and the entries it finds stand left of the browser.
         /// </summary>
         public void AddDocumentationTabItem()
         {
             documentationBrowser = new WebBrowser();
+            documentationSearchBox = new TextBox();
+            documentationSearchBox.TextChanged += documentationSearchBox_TextChanged;
+            DockPanel.SetDock(documentationSearchBox, Dock.Top);
+            documentationEntries = new StackPanel();
+
+            DockPanel searchPanel = new DockPanel();
+            searchPanel.Width = 250;
+            searchPanel.Children.Add(documentationSearchBox);
+            searchPanel.Children.Add(new ScrollViewer() { Content = documentationEntries });
+            DockPanel.SetDock(searchPanel, Dock.Left);
+            DockPanel documentationPanel = new DockPanel();
+            documentationPanel.Children.Add(searchPanel);
+            documentationPanel.Children.Add(documentationBrowser);
 
             documentationTab = new TabItem();
             documentationTab.Header = "Documentation";
             documentationTab.Tag = "";
-            documentationTab.Content = documentationBrowser;
+            documentationTab.Content = documentationPanel;
 
             tabControlSources.Items.Add(documentationTab);
         }
@@ -151,6 +173,7 @@ namespace tortario.controls
             if (documentationFiles == null)
             {
                 documentationFiles = new DocumentationFiles();
+                ShowDocumentationEntries();
             }
 
             string documentRoute = string.IsNullOrEmpty(route) ? documentationFiles.HomePageRoute : route;
@@ -160,6 +183,39 @@ namespace tortario.controls
             documentationBrowser.NavigateToString("<html><head><meta http-equiv=\"Content-Type\" content=\"text/html; charset=utf-8\"></head><body>"
                 + html + "</body></html>");
             tabControlSources.SelectedItem = documentationTab;
+        }
+
+        /// <summary>
+        /// Lists the index entries whose text holds the search, ignoring case; an empty search
+        /// lists every entry.
+        /// </summary>
+        private void ShowDocumentationEntries()
+        {
+            documentationEntries.Children.Clear();
+            foreach (DocumentationIndexEntry entry in documentationFiles.Index.Entries)
+            {
+                if (entry.FullText.IndexOf(documentationSearchBox.Text, StringComparison.OrdinalIgnoreCase) >= 0)
+                {
+                    DocumentationIndexEntryControl entryControl = new DocumentationIndexEntryControl();
+                    entryControl.Entry = entry;
+                    entryControl.EntrySelected += DocumentationIndexEntryControl_EntrySelected;
+                    documentationEntries.Children.Add(entryControl);
+                }
+            }
+        }
+
+        private void documentationSearchBox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            // The entries are read with the first page shown.
+            if (documentationFiles != null)
+            {
+                ShowDocumentationEntries();
+            }
+        }
+
+        private void DocumentationIndexEntryControl_EntrySelected(object sender, DocumentationIndexEntryEventArgs e)
+        {
+            ShowDocumentation(e.GetEntry().Document.Route);
         }
 
         private void Panel_SourceChanged(object sender, SourceChangedEventArgs e)

@@ -559,7 +559,7 @@ namespace tortario.controls
             if (!string.IsNullOrEmpty(item.LibraryKey))
             {
                 Settings.RemoveItemFromLibrary(item);
-                this.item.Category = CreateItemCategory(item.MeshType, "Users");
+                this.item.Category = CreateItemCategory(item.MeshType, "User");
                 this.item.LibraryKey = "";
 
                 RaiseItemChanged(this.item);

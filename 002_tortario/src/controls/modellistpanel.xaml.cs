@@ -602,25 +602,15 @@ namespace tortario.controls
 
         public void AddDefaultItems(List<ModelListItem> items)
         {
-            List<string> keys = new List<string>();
-            Dictionary<string, ModelListItem> keyItems = new Dictionary<string, ModelListItem>();
-            foreach (var item in items)
-            {
-                if (item.IsDefault)
-                {
-                    keys.Add(item.Name);
-                    keyItems.Add(item.Name, item);
-                }
-            }
+            List<ModelListItem> defaultItems = items.FindAll(item => item.IsDefault);
 
             // Same descending insert as AddItems, so defaults show in ascending name order under
-            // their headers.
-            keys.Sort();
-            keys.Reverse();
+            // their headers. Library items of the same name are all listed.
+            defaultItems.Sort((a, b) => string.Compare(b.Name, a.Name));
 
-            foreach (var key in keys)
+            foreach (var item in defaultItems)
             {
-                this.AddItem(keyItems[key]);
+                this.AddItem(item);
             }
         }
 
