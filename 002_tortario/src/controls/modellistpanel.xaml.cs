@@ -575,40 +575,25 @@ namespace tortario.controls
                 cFilterLower = categoryFilter.ToLower();
             }
 
-            List<string> keys = new List<string>();
-            Dictionary<string, ModelListItem> keyItems = new Dictionary<string, ModelListItem>();
-            foreach (var item in items)
-            {
-                if (string.IsNullOrEmpty(cFilterLower) || item.Category.ToLower().Contains(cFilterLower))
-                {
-                    // Items are keyed by Name here, not Key, so names must be unique within the
-                    // filtered list; Dictionary.Add throws on a duplicate name.
-                    keys.Add(item.Name);
-                    keyItems.Add(item.Name, item);
-                }
-            }
-
-            // Each AddItem inserts just under the group header, which pushes earlier items down.
-            // Adding in descending order gives ascending display order: names A, B, C are added as
-            // C, B, A and shown as A, B, C.
-            keys.Sort();
-            keys.Reverse();
-
-            foreach (var key in keys)
-            {
-                this.AddItem(keyItems[key]);
-            }
+            AddItemsByName(items.FindAll(item => string.IsNullOrEmpty(cFilterLower) || item.Category.ToLower().Contains(cFilterLower)));
         }
 
         public void AddDefaultItems(List<ModelListItem> items)
         {
-            List<ModelListItem> defaultItems = items.FindAll(item => item.IsDefault);
+            AddItemsByName(items.FindAll(item => item.IsDefault));
+        }
 
-            // Same descending insert as AddItems, so defaults show in ascending name order under
-            // their headers. Library items of the same name are all listed.
-            defaultItems.Sort((a, b) => string.Compare(b.Name, a.Name));
+        /// <summary>
+        /// Each AddItem inserts just under the group header, which pushes earlier items down.
+        /// Adding in descending name order gives ascending display order: names A, B, C are added
+        /// as C, B, A and shown as A, B, C. Items of the same name (library items saved under one
+        /// name) are all listed.
+        /// </summary>
+        private void AddItemsByName(List<ModelListItem> items)
+        {
+            items.Sort((a, b) => string.Compare(b.Name, a.Name));
 
-            foreach (var item in defaultItems)
+            foreach (var item in items)
             {
                 this.AddItem(item);
             }
