@@ -12,7 +12,11 @@ namespace msclr.interop
 
 		private void ReleaseBuffer()
 		{
-			Module1.ReleaseBlock((void*)_ptr);
+			if (_ptr != null)
+			{
+				Module1.ReleaseBlock((void*)_ptr);
+				_ptr = null;
+			}
 			// Keeps this object reachable until the release call has returned.
 			GC.KeepAlive(this);
 		}
