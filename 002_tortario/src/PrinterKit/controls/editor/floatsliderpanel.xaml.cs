@@ -9,14 +9,15 @@ namespace tortario.controls.editor
     {
         public delegate void FloatValueChangedHandler(object sender, FloatValueEventArgs e);
         /// <summary>
-        /// Raised only by slider movement; typing in the text box moves the slider through
-        /// SetValue, which raises it indirectly.
+        /// Raised only by slider movement; typing in the text box moves the slider, which
+        /// raises it indirectly.
         /// </summary>
         public event FloatValueChangedHandler ValueChanged;
 
         private float value;
         private float minValue;
         private float maxValue;
+        private bool updatingFromText;
 
         public bool IsGreaterThanZero { get; set; }
         public string FloatDisplayFormat { get; set; }
@@ -115,8 +116,8 @@ namespace tortario.controls.editor
             float result = 0;
             if (float.TryParse(valueText, out result))
             {
-                // Inclusive range check; text outside the range is ignored silently, while
-                // ValidateInput still accepts it.
+                // Inclusive range check; text outside the range is ignored silently, and
+                // ValidateInput marks it.
                 if (result >= minValue && result <= maxValue)
                 {
                     return result;
@@ -141,11 +142,11 @@ namespace tortario.controls.editor
         {
             float currentValue = -1;
             bool success = float.TryParse(textValue.Text, out currentValue);
+            success = success && currentValue >= minValue && currentValue <= maxValue;
 
             // a parsed value must also be positive when required
             if (IsGreaterThanZero & success)
             {
-                // Only the sign is checked here; the min..max range is not.
                 success = currentValue > 0;
             }
 
@@ -171,21 +172,27 @@ namespace tortario.controls.editor
 
         private void SliderValueUpdated()
         {
-            value = (float)sliderValue.Value;
-            // Formatted without FloatDisplayFormat, so slider-driven text can differ from the
-            // typed format, for example "0.3" against "0.30".
-            textValue.Text = value.ToString();
+            if (!updatingFromText)
+            {
+                value = (float)sliderValue.Value;
+                // Formatted without FloatDisplayFormat, so slider-driven text can differ from the
+                // typed format, for example "0.3" against "0.30".
+                textValue.Text = value.ToString();
+            }
             RaiseValueChanged(value);
         }
 
         private void textValue_TextChanged(object sender, TextChangedEventArgs e)
         {
             float newValue = ValueFromText(textValue.Text);
-            // Exact float comparison; a reformatted string that parses to the same value does not
-            // trigger SetValue again.
+            // Exact float comparison; an entry that parses to the same value does not
+            // update the slider again.
             if (newValue != value)
             {
-                SetValue(newValue);
+                updatingFromText = true;
+                this.value = newValue;
+                sliderValue.Value = newValue;
+                updatingFromText = false;
             }
         }
 
