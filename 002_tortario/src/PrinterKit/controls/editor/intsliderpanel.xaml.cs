@@ -58,6 +58,7 @@ namespace tortario.controls.editor
         {
             this.value = value;
             sliderValue.Value = this.value;
+            this.value = value;
             textValue.Text = this.value.ToString();
         }
         private int GetValue()
@@ -132,10 +133,11 @@ namespace tortario.controls.editor
 
         public override bool ValidateInput()
         {
-            // ValidateInput checks only parsing and sign, not the min..max range that
+            // ValidateInput checks parsing, sign and the min..max range that
             // ValueFromText enforces.
             int currentValue = -1;
             bool success = int.TryParse(textValue.Text, out currentValue);
+            success = success && currentValue >= minValue && currentValue <= maxValue;
 
             // a parsed value must also be positive when required
             if (IsGreaterThanZero & success)
