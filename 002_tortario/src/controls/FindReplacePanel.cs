@@ -148,7 +148,7 @@ namespace tortario.controls {
             }
             Regex regex;
             try {
-                regex = new Regex(searchPattern, options);
+                regex = new Regex(this.useRegex ? searchPattern : Regex.Escape(searchPattern), options);
             } catch (ArgumentException) {
                 this.renderer.CurrentResults.Clear();
                 textArea.TextView.InvalidateLayer(KnownLayer.Background);
@@ -251,10 +251,12 @@ namespace tortario.controls {
             string replaceText = replaceTextBox.Text;
             replaceText = replaceText == null ? "" : replaceText;
 
-            // Replacement only happens while some match starts at or after the caret. The current
-            // selection is replaced with the literal text, then the search reruns and selects the
-            // next match from the caret.
-            if (this.renderer.CurrentResults.FindFirstSegmentWithStartAfter(textArea.Caret.Offset) != null) {
+            // Replacement only happens while some match starts at or after the caret. The first
+            // such match is selected and replaced with the literal text, then the search reruns and
+            // selects the next match from the caret.
+            LocalSearchResult result = this.renderer.CurrentResults.FindFirstSegmentWithStartAfter(textArea.Caret.Offset);
+            if (result != null) {
+                this.SelectResult(result);
                 this.textArea.Selection.ReplaceSelectionWithText(replaceText);
                 DoSearch(true);
             }
@@ -263,6 +265,8 @@ namespace tortario.controls {
         void ReplaceAll() {
             string replaceText = replaceTextBox.Text;
             replaceText = replaceText == null ? "" : replaceText;
+
+            UpdateSearch();
 
             int currentOffset = 0;
             int replaceExtraOffset = 0;
