@@ -246,11 +246,10 @@ namespace tortario.controls {
         protected override void OnDrop(DragEventArgs e)
         {
             base.OnDrop(e);
-            if (e.Data.GetDataPresent(DataFormats.StringFormat))
+            if (e.Data.GetDataPresent(DataFormats.StringFormat) && e.Data.GetDataPresent("Int32"))
             {
                 string key = (string)e.Data.GetData(DataFormats.StringFormat);
-                // Only the string format is checked, so a drop with a string but no "Int32" entry
-                // fails on this cast.
+                // Both the string format and the "Int32" entry are checked before they are read.
                 int value = (int)e.Data.GetData("Int32");
                 if (value > -1)
                 {
