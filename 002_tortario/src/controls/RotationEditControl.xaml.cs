@@ -60,6 +60,7 @@ namespace tortario.controls
             // The transform is fetched on press, so ShowHandle must have set itemControl before a
             // drag starts.
             rotateTransform = itemControl.ResizeRotateTranform;
+            rotationAngle = 0.0;
             isDragging = true;
             e.Handled = true;
         }
