@@ -511,7 +511,7 @@ namespace  tortario.controls
 
         private void UserControl_KeyUp(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.F5)
+            if (e.Key == Key.F5 && !this.isRunning)
             {
                 this.RunSeriesAsync();
             }
@@ -644,6 +644,7 @@ namespace  tortario.controls
 
             if (!string.IsNullOrEmpty(seriesPath))
             {
+                this.settingsSeriesJson = null;
                 this.planeListPanel.SourceKey = this.source.Key;
                 this.engine.SetSourceParameter(this.source.Key, "load_path", seriesPath);
                 this.LoadEngineSeries();
