@@ -271,7 +271,7 @@ namespace tortario.controls
 
         case ShapeType.Polygon:
           defaultShape3dPanels.Add(new StringValuePanel("Shape Type", "polygon"));
-          defaultShape3dPanels.Add(new StringValuePanel("Polygon WKT", "POLYGON ((-1 -0.8,  1 -1,  0.8,0.8,  0 -0.2,  -0.5 0.6, -1 -0.8))"));
+          defaultShape3dPanels.Add(new StringValuePanel("Polygon WKT", "POLYGON ((-1 -0.8,  1 -1,  0.8 0.8,  0 -0.2,  -0.5 0.6, -1 -0.8))"));
           break;
 
         case ShapeType.Rectangle:
