@@ -954,12 +954,18 @@
 		{
 			foreach (string itemKey in selectedItemKeys)
 			{
-				Panel.SetZIndex(itemControls[itemKey], frontZIndex);
+				if (itemControls.ContainsKey(itemKey))
+				{
+					Panel.SetZIndex(itemControls[itemKey], frontZIndex);
+				}
 			}
 
 			foreach (string pathKey in selectedPathKeys)
 			{
-				Panel.SetZIndex(pathControls[pathKey], frontZIndex);
+				if (pathControls.ContainsKey(pathKey))
+				{
+					Panel.SetZIndex(pathControls[pathKey], frontZIndex);
+				}
 			}
 
 			// Each call uses a new z value, so later bring-to-front calls stack above earlier
