@@ -160,7 +160,7 @@ namespace tortario.controls
 
 			// Rotating changes the brush's axis-aligned footprint, so the move state gets the new
 			// size for snapping.
-			BoundingBoxState brushAabb = CalculateAabb(canvasItemBrush.Width * brushScale, canvasItemBrush.Height * brushScale, brushRotation);
+			BoundingBoxState brushAabb = CalculateAabb(canvasItemBrush.Width * brushScale, canvasItemBrush.Height * brushScale, brushEditRotation);
 			brushMoveState.UpdateSize(brushAabb.Width, Math.Abs(brushAabb.Height));
 
 			e.Handled = true;
@@ -194,7 +194,7 @@ namespace tortario.controls
 			brushScaleTransform.ScaleX = (brushFlipX ? -1.0 : 1.0) * brushScale * transformZoom.ScaleX;
 			brushScaleTransform.ScaleY = (brushFlipY ? -1.0 : 1.0) * brushScale * transformZoom.ScaleY;
 
-			BoundingBoxState brushAabb = CalculateAabb(canvasItemBrush.Width * brushScale, canvasItemBrush.Height * brushScale, brushRotation);
+			BoundingBoxState brushAabb = CalculateAabb(canvasItemBrush.Width * brushScale, canvasItemBrush.Height * brushScale, brushEditRotation);
 			brushMoveState.UpdateSize(brushAabb.Width, Math.Abs(brushAabb.Height));
 
 			e.Handled = true;
