@@ -1049,9 +1049,11 @@ namespace tortario.controls
             if (snapToGrid)
             {
                 // Snaps the resulting size, not the position, to whole snap cells (truncated). A
-                // size smaller than one cell snaps to 0, which makes the scale 0.
+                // size smaller than one cell is kept at one cell.
                 double tempWidth = (int)((scaleStartWidth * r) / horizontalSnapCellSize) * horizontalSnapCellSize; ;
                 double tempHeight = (int)((scaleStartHeight * s) / verticalSnapCellSize) * verticalSnapCellSize;
+                if (tempWidth == 0) { tempWidth = horizontalSnapCellSize; }
+                if (tempHeight == 0) { tempHeight = verticalSnapCellSize; }
 
                 r = tempWidth / scaleStartWidth;
                 s = tempHeight / scaleStartHeight;
@@ -1241,7 +1243,7 @@ namespace tortario.controls
         }
 
         /// <summary>
-        /// Moves the control and reports the item's current unit values unless change events are
+        /// Moves the control and reports the item's current canvas values unless change events are
         /// suppressed. The reported values come from the item, not from the new position.
         /// </summary>
         public void UpdatePosition(double leftX, double topY)
@@ -1333,7 +1335,7 @@ namespace tortario.controls
 
         private void RaiseItemChanged()
         {
-            RaiseItemChanged(item.X, item.Y, item.Width, item.Height);
+            RaiseItemChanged(item.CanvasX, item.CanvasY, item.CanvasWidth, item.CanvasHeight);
         }
     }
 }
