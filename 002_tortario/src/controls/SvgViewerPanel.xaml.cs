@@ -11,6 +11,7 @@ using System.Windows.Media.Imaging;
 using Svg;
 using System.Windows.Interop;
 using System.Diagnostics.Contracts;
+using System.Globalization;
 using Point = System.Windows.Point;
 
 
@@ -118,7 +119,7 @@ namespace tortario.controls
                 viewParamsText = viewParamsText + " width = \"" + expectedSize.ToString() + "\" height=\"" + expectedSize.ToString() + "\"";
 
                 svgText = "<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"no\"?>";
-                svgText = svgText + "<svg xmlns =\"http://www.w3.org/2000/svg\" fill-rule=\"evenodd\"" + viewParamsText + " stroke-width=\"" + strokeWidth.ToString() +  "\" >";
+                svgText = svgText + "<svg xmlns =\"http://www.w3.org/2000/svg\" fill-rule=\"evenodd\"" + viewParamsText + " stroke-width=\"" + strokeWidth.ToString(CultureInfo.InvariantCulture) +  "\" >";
                 svgText = svgText + "<g>";
                 svgText = svgText + shapePointsText;
                 svgText = svgText + "</g>";
@@ -158,7 +159,7 @@ namespace tortario.controls
             float maxTotalValue = Math.Max(totalWidth, totalHeight);
             // The longer side is fitted to expectedSize, so the aspect ratio is kept. For example,
             // 200 by 100 units into 1200 gives a scale of 6.
-            scalingFactor = expectedSize / maxTotalValue;
+            scalingFactor = maxTotalValue > 0 ? expectedSize / maxTotalValue : 1;
 
             // Centres along the shorter axis by padding half the difference. For 200 by 100, y
             // gains 50 units, which is 300 after scaling, so the shape spans 300 to 900
@@ -198,18 +199,18 @@ namespace tortario.controls
                 {
                     if (string.IsNullOrEmpty(pathText))
                     {
-                        pathText = "M" + OffsetX((float)p.X).ToString() + " " + OffsetY((float)p.Y).ToString() + " ";
+                        pathText = "M" + OffsetX((float)p.X).ToString(CultureInfo.InvariantCulture) + " " + OffsetY((float)p.Y).ToString(CultureInfo.InvariantCulture) + " ";
                     }
                     else
                     {
-                        pathText = pathText + "L" + OffsetX((float)p.X).ToString() + " " + OffsetY((float)p.Y).ToString() + " ";
+                        pathText = pathText + "L" + OffsetX((float)p.X).ToString(CultureInfo.InvariantCulture) + " " + OffsetY((float)p.Y).ToString(CultureInfo.InvariantCulture) + " ";
                     }
                 }
                 // Closes each ring by a line back to its first point instead of a "Z" command.
                 if (points.Count > 0)
                 {
                     Point firstPoint = points[0];
-                    pathText = pathText + "L" + OffsetX((float)firstPoint.X).ToString() + " " + OffsetY((float)firstPoint.Y).ToString() + " ";
+                    pathText = pathText + "L" + OffsetX((float)firstPoint.X).ToString(CultureInfo.InvariantCulture) + " " + OffsetY((float)firstPoint.Y).ToString(CultureInfo.InvariantCulture) + " ";
                 }
                 shapeText += pathText;
             }
@@ -247,8 +248,8 @@ namespace tortario.controls
                 // entry is skipped.
                 if(valueParts.Length == 2)
                 {
-                    float.TryParse(valueParts[0], out float X);
-                    float.TryParse(valueParts[1], out float Y);
+                    float.TryParse(valueParts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float X);
+                    float.TryParse(valueParts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float Y);
                     points.Add(new Point(X, Y));
                 }
             }
