@@ -55,8 +55,8 @@ namespace tortario.controls.editor
         public FloatRangeValuePanel(string valueName, float defaultMinValue, float defaultMaxValue) : base(valueName)
         {
             InitializeComponent();
-            this.startValue = defaultMinValue;
-            this.endValue = defaultMaxValue;
+            SetStartValue(defaultMinValue);
+            SetEndValue(defaultMaxValue);
             ValueNameChanged(valueName);
         }
 
@@ -90,6 +90,8 @@ namespace tortario.controls.editor
         {
             // The invariant culture keeps the decimal point a dot in the JSON, for example start
             // 0.5 and end 2 give { "start_value": 0.5, "end_value" : 2}.
+            startValue = ValueFromText(textStartValue.Text);
+            endValue = ValueFromText(textEndValue.Text);
             return "{ \"start_value\": " + startValue.ToString(CultureInfo.InvariantCulture) + ", \"end_value\" : " + endValue.ToString(CultureInfo.InvariantCulture) + "}";
         }
         /// <summary>
