@@ -726,8 +726,8 @@ namespace tortario.controls
 
             if (!string.IsNullOrEmpty(searchText))
             {
-                // The text is trimmed only for this prefix test. SearchGroups builds its pattern
-                // from the untrimmed text.
+                // The text is trimmed for this prefix test. SearchGroups trims its pattern after
+                // removing the prefix.
                 if (searchText.ToLower().Trim().StartsWith("group:"))
                 {
                     retVal = SearchType.Group;
@@ -761,7 +761,7 @@ namespace tortario.controls
             {
                 // Every "group:" is removed after lowercasing, so the prefix is found in any case;
                 // IgnoreCase keeps matching case-insensitive.
-                regex = new Regex(searchText.ToLower().Replace("group:", ""), RegexOptions.IgnoreCase);
+                regex = new Regex(searchText.ToLower().Replace("group:", "").Trim(), RegexOptions.IgnoreCase);
             }
             catch (ArgumentException)
             {
