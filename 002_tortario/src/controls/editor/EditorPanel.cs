@@ -148,11 +148,11 @@ namespace tortario.controls.editor {
         }
 
         protected List<ValuePanel> Panels(params ValuePanel[] list) {
-            List<ValuePanel> list2 = new List<ValuePanel>();
+            List<ValuePanel> panelList = new List<ValuePanel>();
             for (int i = 0; i < list.Length; i++) {
-                list2.Add(list[i]);
+                panelList.Add(list[i]);
             }
-            return list2;
+            return panelList;
         }
 
         /// <summary>
@@ -184,9 +184,9 @@ namespace tortario.controls.editor {
 
                 // A non-default group gets its own tab the first time one of its panels is seen.
                 if (!groupedHostPanels.ContainsKey(panel.GroupName)) {
-                    StackPanel tabHost = new StackPanel();
-                    tabHost.Margin = new Thickness(0, 8, 0, 8);
-                    groupedHostPanels.Add(panel.GroupName, tabHost);
+                    StackPanel groupHostPanel = new StackPanel();
+                    groupHostPanel.Margin = new Thickness(0, 8, 0, 8);
+                    groupedHostPanels.Add(panel.GroupName, groupHostPanel);
                     groupedHostPanelHeights.Add(panel.GroupName, 0);
                     AddTabItem(panel.GroupName, groupedHostPanels[panel.GroupName]);
                 }

@@ -99,9 +99,8 @@ namespace tortario.controls.editor {
 
             // ShowDialog returns null or false on cancel; the text is kept unchanged in that case.
             if (result == true ) {
-                string path = dialog.FileName;
                 // Sets only the TextBox; the field updates on the next read.
-                textValue.Text = path;
+                textValue.Text = dialog.FileName;
             }
         }
     }

@@ -128,20 +128,20 @@ namespace tortario.controls.editor
         {
             // Both checks run before combining so each box gets its error or normal background; a
             // short-circuiting && would leave the end box unmarked.
-            bool valueIsValidA = ValidateStartInput();
-            bool valueIsValidB = ValidateEndInput();
-            return (valueIsValidA && valueIsValidB);
+            bool startIsValid = ValidateStartInput();
+            bool endIsValid = ValidateEndInput();
+            return (startIsValid && endIsValid);
         }
         private bool ValidateStartInput()
         {
-            float valueA = -1.0f;
-            bool valueIsValid = Single.TryParse(textStartValue.Text, out valueA);
+            float startValueParsed = -1.0f;
+            bool valueIsValid = Single.TryParse(textStartValue.Text, out startValueParsed);
 
             // The sign check runs only on parsed text, and zero itself fails when
             // IsGreaterThanZero is set.
             if (IsGreaterThanZero && valueIsValid)
             {
-                valueIsValid = valueA > 0;
+                valueIsValid = startValueParsed > 0;
             }
 
             if (valueIsValid)
@@ -156,12 +156,12 @@ namespace tortario.controls.editor
         }
         private bool ValidateEndInput()
         {
-            float valueB = -1.0f;
-            bool valueIsValid = Single.TryParse(textEndValue.Text, out valueB);
+            float endValueParsed = -1.0f;
+            bool valueIsValid = Single.TryParse(textEndValue.Text, out endValueParsed);
 
             if (IsGreaterThanZero && valueIsValid)
             {
-                valueIsValid = valueB > 0;
+                valueIsValid = endValueParsed > 0;
             }
 
             if (valueIsValid)

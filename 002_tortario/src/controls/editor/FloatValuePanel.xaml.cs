@@ -59,10 +59,10 @@ namespace tortario.controls.editor {
         }
 
         private float ValueFromText(string valueText) {
-            float intValue = 0;
+            float parsedValue = 0;
             // A failed parse sets the out value to 0, so bad text becomes 0 and not an error.
-            float.TryParse(valueText, out intValue);
-            return intValue;
+            float.TryParse(valueText, out parsedValue);
+            return parsedValue;
         }
 
         protected override void ValueNameChanged(string valueName) {
@@ -84,16 +84,16 @@ namespace tortario.controls.editor {
         /// </summary>
         public override bool ValidateInput() {
             float floatValue = -1;
-            bool flag = float.TryParse(textValue.Text, out floatValue);
-            if (IsGreaterThanZero && flag) {
-                flag = floatValue > 0;
+            bool isValid = float.TryParse(textValue.Text, out floatValue);
+            if (IsGreaterThanZero && isValid) {
+                isValid = floatValue > 0;
             }
-            if (flag) {
+            if (isValid) {
                 textValue.Background = backgroundBrush;
             } else {
                 textValue.Background = errorBrush;
             }
-            return flag;
+            return isValid;
         }
 
         public override void SetHorizontalContentMargins(double left, double right) {

@@ -83,31 +83,31 @@ namespace tortario.controls.editor
             // The lookup tries three places in order: the text as entered, the text with ".svg"
             // appended, and that name under the base svg folder. The first match replaces the
             // text, and if nothing matches the text is left as typed.
-            string path0 = textValue.Text;
+            string enteredPath = textValue.Text;
 
-            if (!File.Exists(path0))
+            if (!File.Exists(enteredPath))
             {
-                if (!string.IsNullOrEmpty(path0))
+                if (!string.IsNullOrEmpty(enteredPath))
                 {
-                    string path1 = path0;
+                    string candidatePath = enteredPath;
                     // The extension check ignores case, so "Logo.SVG" is kept as it is rather than
                     // becoming "Logo.SVG.svg".
-                    if (!path1.ToLower().EndsWith(".svg"))
+                    if (!candidatePath.ToLower().EndsWith(".svg"))
                     {
-                        path1 += ".svg";
+                        candidatePath += ".svg";
                     }
 
-                    if (File.Exists(path1))
+                    if (File.Exists(candidatePath))
                     {
-                        textValue.Text = path1;
+                        textValue.Text = candidatePath;
                     }
                     else
                     {
-                        // A rooted path1 makes Combine return path1 alone, so only relative names
+                        // A rooted candidatePath makes Combine return candidatePath alone, so only relative names
                         // are looked up under the base folder.
-                        path1 = System.IO.Path.Combine(Settings.AppPaths.BaseSvg, path1);
-                        if (File.Exists(path1))
-                            textValue.Text = path1;
+                        candidatePath = System.IO.Path.Combine(Settings.AppPaths.BaseSvg, candidatePath);
+                        if (File.Exists(candidatePath))
+                            textValue.Text = candidatePath;
                     }
                 }
             }
@@ -164,8 +164,7 @@ namespace tortario.controls.editor
 
             if (result == true)
             {
-                string filename = openFileDlg.FileName;
-                textValue.Text = filename;
+                textValue.Text = openFileDlg.FileName;
             }
         }
     }

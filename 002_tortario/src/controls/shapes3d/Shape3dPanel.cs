@@ -45,22 +45,22 @@ namespace tortario.controls.shapes3d
         /// </summary>
         public override string GetJson()
         {
-            StringBuilder value = new StringBuilder();
+            StringBuilder jsonBuilder = new StringBuilder();
             // The lowercased enum name is the exported value, e.g. Tube gives "tube".
             string shapeTypeText = "\"shape_type\": " + "\"" + this.shapeType.ToString().ToLower() + "\"";
             
-            value.Append("{");
-            value.Append(shapeTypeText);
+            jsonBuilder.Append("{");
+            jsonBuilder.Append(shapeTypeText);
             // Fragments appear in the order values.Keys enumerates; with no panels the result is
             // just the shape_type member.
             foreach (string key in values.Keys)
             {
                 ValuePanel panel = values[key];
-                value.Append(",\n");
-                value.Append(panel.GetJson());
+                jsonBuilder.Append(",\n");
+                jsonBuilder.Append(panel.GetJson());
             }
-            value.Append("}");
-            return value.ToString();
+            jsonBuilder.Append("}");
+            return jsonBuilder.ToString();
         }
     }
 }

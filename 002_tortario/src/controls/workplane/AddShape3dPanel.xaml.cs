@@ -120,9 +120,9 @@ namespace tortario.controls.workplane {
     }
 
     private void RaiseShapeDragEnded(Shape3dType shapeType, Point position) {
-      Shape3dDragEndedEventArgs shape3dAdded = new Shape3dDragEndedEventArgs(shapeType, position);
+      Shape3dDragEndedEventArgs shape3dDragEnded = new Shape3dDragEndedEventArgs(shapeType, position);
       if (ShapeDragEnded != null) {
-        ShapeDragEnded(this, shape3dAdded);
+        ShapeDragEnded(this, shape3dDragEnded);
       }
     }
 
@@ -199,7 +199,7 @@ namespace tortario.controls.workplane {
             // shape in its own coordinates.
             Point pos = e.GetPosition(ParentView);
 
-            string shape3dKey = ((Button) sender).Tag.ToString();
+            string shape3dKey = button.Tag.ToString();
             Shape3dType shape3d = (Shape3dType) (Enum.Parse(typeof(Shape3dType), shape3dKey));
             RaiseShapeDragEnded(shape3d, pos);
           }

@@ -184,10 +184,10 @@ namespace tortario.controls.workplane
         /// </summary>
         private void CalculateHeight()
         {
-            int groupCalc        = (int)Math.Ceiling((double)buttonCount / (double)columnNumber);
+            int rowCount        = (int)Math.Ceiling((double)buttonCount / (double)columnNumber);
             int panelHeightPad   = 8;
             int rowMargin        = 4;
-            this.Height          = (groupCalc * (DEFAULT_BUTTON_HEIGHT + rowMargin)) + panelHeightPad;
+            this.Height          = (rowCount * (DEFAULT_BUTTON_HEIGHT + rowMargin)) + panelHeightPad;
         }
 
         /// <summary>

@@ -297,17 +297,17 @@ namespace tortario.controls.workplane
         /// </summary>
         private void CalculateHeight()
         {
-            int groupCalc = 0;
+            int rowCount = 0;
 
             foreach (string headerName in buttonGroupCounts.Keys)
             {
-                int buttonCount = buttonGroupCounts[headerName];
-                groupCalc += (int)Math.Ceiling((double)buttonCount / (double)columnNumber);
+                int groupButtonCount = buttonGroupCounts[headerName];
+                rowCount += (int)Math.Ceiling((double)groupButtonCount / (double)columnNumber);
             }
 
             int extraPadding = 6;
             int rowMargin = 4;
-            double groupHeight = (groupCalc * (DEFAULT_BUTTON_HEIGHT + rowMargin)) + extraPadding;
+            double groupHeight = (rowCount * (DEFAULT_BUTTON_HEIGHT + rowMargin)) + extraPadding;
             double headerHeight = headerCount * DEFAULT_HEADER_HEIGHT;
             this.Height = groupHeight + headerHeight;
         }

@@ -189,8 +189,8 @@ namespace tortario.controls.workplane
         {
             // With 2 columns the width is 2 * (32 + 4) + 6 = 78.
             int widthForGridSpace = 6;
-            int heightForGridLine = 4;
-            this.Width = columnNumber * (DEFAULT_BUTTON_WIDTH + heightForGridLine) + widthForGridSpace;
+            int widthForGridLine = 4;
+            this.Width = columnNumber * (DEFAULT_BUTTON_WIDTH + widthForGridLine) + widthForGridSpace;
         }
 
     }
