@@ -443,12 +443,12 @@ namespace tortario.controls
 		private void PromptGenerateMaze()
 		{
 			EditorPanelHostWindow operationWindow = CreateGenerateWindow("Maze");
-			controls.operations.MazeGeneratorPanel tp = new controls.operations.MazeGeneratorPanel();
-			operationWindow.Panel = tp;
+			controls.operations.MazeGeneratorPanel mazePanel = new controls.operations.MazeGeneratorPanel();
+			operationWindow.Panel = mazePanel;
 			bool? operationResult = operationWindow.ShowDialog();
 			if (operationResult == true)
 			{
-				string json = tp.GetJson();
+				string json = mazePanel.GetJson();
 				engine.GenerateSourcePlaneItems(this.SourceKey, plane.Key, "maze", json);
 				this.RaisePlaneChanged();
 			}
@@ -457,12 +457,12 @@ namespace tortario.controls
 		private void PromptGenerateQrCode()
 		{
 			EditorPanelHostWindow operationWindow = CreateGenerateWindow("QR Code");
-			controls.operations.QrCodeGeneratorPanel qp = new controls.operations.QrCodeGeneratorPanel();
-			operationWindow.Panel = qp;
+			controls.operations.QrCodeGeneratorPanel qrCodePanel = new controls.operations.QrCodeGeneratorPanel();
+			operationWindow.Panel = qrCodePanel;
 			bool? operationResult = operationWindow.ShowDialog();
 			if (operationResult == true)
 			{
-				string json = qp.GetJson();
+				string json = qrCodePanel.GetJson();
 				engine.GenerateSourcePlaneItems(this.SourceKey, plane.Key, "qrcode", json);
 				this.RaisePlaneChanged();
 			}
@@ -481,12 +481,12 @@ namespace tortario.controls
 		private void PromptGenerateDetectContours()
 		{
 			EditorPanelHostWindow operationWindow = CreateGenerateWindow("Trace Image");
-			controls.operations.DetectContoursGeneratorPanel qp = new controls.operations.DetectContoursGeneratorPanel();
-			operationWindow.Panel = qp;
+			controls.operations.DetectContoursGeneratorPanel contoursPanel = new controls.operations.DetectContoursGeneratorPanel();
+			operationWindow.Panel = contoursPanel;
 			bool? operationResult = operationWindow.ShowDialog();
 			if (operationResult == true)
 			{
-				string json = qp.GetJson();
+				string json = contoursPanel.GetJson();
 				engine.GenerateSourcePlaneItems(this.SourceKey, plane.Key, "detectcontours", json);
 				this.RaisePlaneChanged();
 			}
@@ -502,13 +502,13 @@ namespace tortario.controls
 			if (selectedItemKeys.Count > 0)
 			{
 				EditorPanelHostWindow operationWindow = CreateOperationWindow("Smooth");
-				controls.operations.SmoothEditorPanel tp = new controls.operations.SmoothEditorPanel();
-				operationWindow.Panel = tp;
+				controls.operations.SmoothEditorPanel smoothPanel = new controls.operations.SmoothEditorPanel();
+				operationWindow.Panel = smoothPanel;
 				bool? operationResult = operationWindow.ShowDialog();
 				if (operationResult == true)
 				{
-					int smoothCount = tp.SmoothCount;
-					float smoothRatio = tp.SmoothRatio;
+					int smoothCount = smoothPanel.SmoothCount;
+					float smoothRatio = smoothPanel.SmoothRatio;
 					// The rotation handle is hidden before the selected shapes are changed.
 					HideRotationHandle();
 					List<string> planeItemKeys = GetSelectedPlaneItemKeys();
@@ -522,16 +522,16 @@ namespace tortario.controls
 			if (selectedPathKeys.Count > 0)
 			{
 				EditorPanelHostWindow operationWindow = CreateOperationWindow("Widen");
-				controls.operations.WidenEditorPanel tp = new controls.operations.WidenEditorPanel();
-				operationWindow.Panel = tp;
+				controls.operations.WidenEditorPanel widenPanel = new controls.operations.WidenEditorPanel();
+				operationWindow.Panel = widenPanel;
 				bool? operationResult = operationWindow.ShowDialog();
 				if (operationResult == true)
 				{
-					float thickness = tp.Thickness;
-					List<string> planeItemKeys = GetSelectedPlanePathKeys();
-					engine.SourcePlanePathsToShapes(this.SourceKey, plane.Key, planeItemKeys, thickness);
+					float thickness = widenPanel.Thickness;
+					List<string> planePathKeys = GetSelectedPlanePathKeys();
+					engine.SourcePlanePathsToShapes(this.SourceKey, plane.Key, planePathKeys, thickness);
 
-					foreach (string pathKey in planeItemKeys)
+					foreach (string pathKey in planePathKeys)
 					{
 						if (svgPathLookup.ContainsKey(pathKey))
 						{
@@ -582,10 +582,10 @@ namespace tortario.controls
 		{
 			if (selectedPathKeys.Count > 0)
 			{
-				List<string> planeItemKeys = GetSelectedPlanePathKeys();
+				List<string> planePathKeys = GetSelectedPlanePathKeys();
 				bool isX = flipMode == "x";
 				bool isY = flipMode == "y";
-				engine.FlipSourcePlanePaths(this.SourceKey, plane.Key, planeItemKeys, isX, isY);
+				engine.FlipSourcePlanePaths(this.SourceKey, plane.Key, planePathKeys, isX, isY);
 			}
 		}
 

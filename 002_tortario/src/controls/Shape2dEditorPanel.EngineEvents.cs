@@ -226,10 +226,10 @@ namespace tortario.controls
         {
             SvgEditorItem item = e.GetItem();
             // Holding either Ctrl key adds to the current selection instead of replacing it.
-            bool shiftIsDown = Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl);
+            bool ctrlIsDown = Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl);
             if (items.ContainsKey(item.Key))
             {
-                if (shiftIsDown)
+                if (ctrlIsDown)
                 {
                     SelectItem(item.Key, true);
                 }
@@ -240,7 +240,7 @@ namespace tortario.controls
             }
             else if (pathControls.ContainsKey(item.Key))
             {
-                if (shiftIsDown)
+                if (ctrlIsDown)
                 {
                     SelectPath(item.Key, false);
                 }
@@ -428,10 +428,10 @@ namespace tortario.controls
                                 break;
                             case "PLANE_PATH_ADDED":
                                 {
-                                    string addedPlaneKey = e.EventValue;
+                                    string addedPathKey = e.EventValue;
                                     this.Dispatcher.Invoke(() =>
                                     {
-                                        HandleRefreshPlanePath(addedPlaneKey);
+                                        HandleRefreshPlanePath(addedPathKey);
                                     });
                                 }
                                 break;

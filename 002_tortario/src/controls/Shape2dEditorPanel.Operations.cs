@@ -488,10 +488,10 @@
 			// the base and the second is cut out of it. Order follows selectedItemKeys.
 			if (itemKeys.Count == 2)
 			{
-				List<string> basePathKeys = new List<string>() { itemKeys[0] };
-				List<string> cutOutPathKeys = new List<string>() { itemKeys[1] };
+				List<string> baseItemKeys = new List<string>() { itemKeys[0] };
+				List<string> cutOutItemKeys = new List<string>() { itemKeys[1] };
 
-				engine.DifferenceSourcePlaneItems(SourceKey, plane.Key, basePathKeys, cutOutPathKeys);
+				engine.DifferenceSourcePlaneItems(SourceKey, plane.Key, baseItemKeys, cutOutItemKeys);
 
 				DeselectAllItems();
 				DeselectAllPaths();
@@ -508,10 +508,10 @@
 
 			if (itemKeys.Count == 2)
 			{
-				List<string> aPathKeys = new List<string>() { itemKeys[0] };
-				List<string> bPathKeys = new List<string>() { itemKeys[1] };
+				List<string> aItemKeys = new List<string>() { itemKeys[0] };
+				List<string> bItemKeys = new List<string>() { itemKeys[1] };
 
-				engine.IntersectSourcePlaneItems(SourceKey, plane.Key, aPathKeys, bPathKeys);
+				engine.IntersectSourcePlaneItems(SourceKey, plane.Key, aItemKeys, bItemKeys);
 
 				DeselectAllItems();
 				DeselectAllPaths();
@@ -528,10 +528,10 @@
 
 			if (itemKeys.Count == 2)
 			{
-				List<string> aPathKeys = new List<string>() { itemKeys[0] };
-				List<string> bPathKeys = new List<string>() { itemKeys[1] };
+				List<string> aItemKeys = new List<string>() { itemKeys[0] };
+				List<string> bItemKeys = new List<string>() { itemKeys[1] };
 
-				engine.SymDifferenceSourcePlaneItems(SourceKey, plane.Key, aPathKeys, bPathKeys);
+				engine.SymDifferenceSourcePlaneItems(SourceKey, plane.Key, aItemKeys, bItemKeys);
 
 				DeselectAllItems();
 				DeselectAllPaths();
@@ -701,8 +701,8 @@
 					Point lineEndPoint = e.GetPosition(canvasShapes);
 					// The line is created only if the pointer moved past MIN_DRAG_DISTANCE. A
 					// plain click still returns to select mode.
-					string newSvgXml = GetNewPathJson(lineModePathType, linePoint, lineEndPoint);
-					AddNewPath(newSvgXml);
+					string newPathJson = GetNewPathJson(lineModePathType, linePoint, lineEndPoint);
+					AddNewPath(newPathJson);
 				}
 
 				SetMouseMode(MouseMode.Select);

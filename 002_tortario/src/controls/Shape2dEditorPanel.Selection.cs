@@ -585,18 +585,18 @@ namespace tortario.controls
 
             int found = 0;
 
-            foreach (string pt in pathControls.Keys)
+            foreach (string pathKey in pathControls.Keys)
             {
-                if (key == pt)
+                if (key == pathKey)
                 {
-                    pathControls[pt].IsSelected = true;
-                    svgItemPanel.SelectItem(pt);
+                    pathControls[pathKey].IsSelected = true;
+                    svgItemPanel.SelectItem(pathKey);
                     found++;
                 }
                 else
                 {
-                    pathControls[pt].IsSelected = false;
-                    svgItemPanel.DeselectItem(pt);
+                    pathControls[pathKey].IsSelected = false;
+                    svgItemPanel.DeselectItem(pathKey);
                 }
             }
         }
@@ -705,10 +705,10 @@ namespace tortario.controls
         {
             if (selectedPathKeys.Count > 0)
             {
-                foreach (string partKey in pathControls.Keys)
+                foreach (string pathKey in pathControls.Keys)
                 {
-                    pathControls[partKey].IsSelected = false;
-                    svgItemPanel.DeselectItem(partKey);
+                    pathControls[pathKey].IsSelected = false;
+                    svgItemPanel.DeselectItem(pathKey);
                 }
 
                 selectedPathKeys = new HashSet<string>();
@@ -863,8 +863,8 @@ namespace tortario.controls
         {
             if (Settings.PlaneClipboard.PlaneItemKeys.Count > 0)
             {
-                float markerImageX = 0;
-                float markerImageY = 0;
+                float markerUnitX = 0;
+                float markerUnitY = 0;
                 // The copy-drag flag is captured once and forwarded only for a same-plane paste;
                 // the cross-plane overload takes no such flag.
                 bool shiftCopyDragFinal = shiftCopyDrag;
@@ -873,15 +873,15 @@ namespace tortario.controls
                 // marker's canvas position is converted to units via the rulers.
                 if (markerActive)
                 {
-                    markerImageX = (float)rulerTop.GetUnitValue(markerX);
-                    markerImageY = (float)rulerLeft.GetUnitValue(markerY);
+                    markerUnitX = (float)rulerTop.GetUnitValue(markerX);
+                    markerUnitY = (float)rulerLeft.GetUnitValue(markerY);
                 }
 
                 List<string> planeItemKeys = new List<string>();
 
-                foreach (string keyPair in Settings.PlaneClipboard.PlaneItemKeys)
+                foreach (string planeItemKey in Settings.PlaneClipboard.PlaneItemKeys)
                 {
-                    planeItemKeys.Add(keyPair);
+                    planeItemKeys.Add(planeItemKey);
                 }
 
                 if (planeItemKeys.Count > 0)
@@ -890,11 +890,11 @@ namespace tortario.controls
                     // overload that copies from the recorded source and plane into this one.
                     if (Settings.PlaneClipboard.SourceKey == SourceKey && Settings.PlaneClipboard.PlaneKey == plane.Key)
                     {
-                        engine.ClipboardPasteSourcePlaneItems(SourceKey, plane.Key, markerImageX, markerImageY, shiftCopyDragFinal);
+                        engine.ClipboardPasteSourcePlaneItems(SourceKey, plane.Key, markerUnitX, markerUnitY, shiftCopyDragFinal);
                     }
                     else
                     {
-                        engine.ClipboardPasteSourcePlaneItems(Settings.PlaneClipboard.SourceKey, Settings.PlaneClipboard.PlaneKey, SourceKey, plane.Key, markerImageX, markerImageY);
+                        engine.ClipboardPasteSourcePlaneItems(Settings.PlaneClipboard.SourceKey, Settings.PlaneClipboard.PlaneKey, SourceKey, plane.Key, markerUnitX, markerUnitY);
                     }
                 }
             }
@@ -904,31 +904,31 @@ namespace tortario.controls
         {
             if (Settings.PlaneClipboard.PlanePathKeys.Count > 0)
             {
-                float markerImageX = 0;
-                float markerImageY = 0;
+                float markerUnitX = 0;
+                float markerUnitY = 0;
 
                 if (markerActive)
                 {
-                    markerImageX = (float)rulerTop.GetUnitValue(markerX);
-                    markerImageY = (float)rulerLeft.GetUnitValue(markerY);
+                    markerUnitX = (float)rulerTop.GetUnitValue(markerX);
+                    markerUnitY = (float)rulerLeft.GetUnitValue(markerY);
                 }
 
                 List<string> planePathKeys = new List<string>();
 
-                foreach (string keyPair in Settings.PlaneClipboard.PlanePathKeys)
+                foreach (string planePathKey in Settings.PlaneClipboard.PlanePathKeys)
                 {
-                    planePathKeys.Add(keyPair);
+                    planePathKeys.Add(planePathKey);
                 }
 
                 if (planePathKeys.Count > 0)
                 {
                     if (Settings.PlaneClipboard.SourceKey == SourceKey && Settings.PlaneClipboard.PlaneKey == plane.Key)
                     {
-                        engine.ClipboardPasteSourcePlanePaths(SourceKey, plane.Key, markerImageX, markerImageY);
+                        engine.ClipboardPasteSourcePlanePaths(SourceKey, plane.Key, markerUnitX, markerUnitY);
                     }
                     else
                     {
-                        engine.ClipboardPasteSourcePlanePaths(Settings.PlaneClipboard.SourceKey, Settings.PlaneClipboard.PlaneKey, SourceKey, plane.Key, markerImageX, markerImageY);
+                        engine.ClipboardPasteSourcePlanePaths(Settings.PlaneClipboard.SourceKey, Settings.PlaneClipboard.PlaneKey, SourceKey, plane.Key, markerUnitX, markerUnitY);
                     }
                 }
             }
@@ -942,13 +942,13 @@ namespace tortario.controls
         {
             if (selectedItemKeys.Count > 0)
             {
-                float markerImageX = 0;
-                float markerImageY = 0;
+                float markerUnitX = 0;
+                float markerUnitY = 0;
 
                 if (markerActive)
                 {
-                    markerImageX = (float)rulerTop.GetUnitValue(markerX);
-                    markerImageY = (float)rulerLeft.GetUnitValue(markerY);
+                    markerUnitX = (float)rulerTop.GetUnitValue(markerX);
+                    markerUnitY = (float)rulerLeft.GetUnitValue(markerY);
                 }
 
                 List<string> planeItemKeys = GetSelectedItemEngineKeys();
@@ -956,7 +956,7 @@ namespace tortario.controls
                 if (planeItemKeys.Count > 0)
                 {
                     HideRotationHandle();
-                    engine.CenterSourcePlaneItems(SourceKey, plane.Key, planeItemKeys, markerImageX, markerImageY);
+                    engine.CenterSourcePlaneItems(SourceKey, plane.Key, planeItemKeys, markerUnitX, markerUnitY);
                 }
             }
         }
@@ -965,13 +965,13 @@ namespace tortario.controls
         {
             if (selectedPathKeys.Count > 0)
             {
-                float markerImageX = 0;
-                float markerImageY = 0;
+                float markerUnitX = 0;
+                float markerUnitY = 0;
 
                 if (markerActive)
                 {
-                    markerImageX = (float)rulerTop.GetUnitValue(markerX);
-                    markerImageY = (float)rulerLeft.GetUnitValue(markerY);
+                    markerUnitX = (float)rulerTop.GetUnitValue(markerX);
+                    markerUnitY = (float)rulerLeft.GetUnitValue(markerY);
                 }
 
                 List<string> planePathKeys = GetSelectedPathEngineKeys();
@@ -979,7 +979,7 @@ namespace tortario.controls
                 if (planePathKeys.Count > 0)
                 {
                     HideRotationHandle();
-                    engine.CenterSourcePlanePaths(SourceKey, plane.Key, planePathKeys, markerImageX, markerImageY);
+                    engine.CenterSourcePlanePaths(SourceKey, plane.Key, planePathKeys, markerUnitX, markerUnitY);
                 }
             }
         }
@@ -988,11 +988,11 @@ namespace tortario.controls
         {
             List<string> result = new List<string>();
 
-            foreach (string partKey in selectedPathKeys)
+            foreach (string pathKey in selectedPathKeys)
             {
-                if (paths.ContainsKey(partKey))
+                if (paths.ContainsKey(pathKey))
                 {
-                    SvgPathItem path = paths[partKey];
+                    SvgPathItem path = paths[pathKey];
                     result.Add(path.MappedPlanePathKey);
                 }
             }
@@ -1057,8 +1057,8 @@ namespace tortario.controls
             {
                 // Each selected control is expected to have a matching entry in paths; the indexer
                 // throws otherwise.
-                SvgPathItem slice = paths[pathKey];
-                RemovePlanePath(slice.MappedPlanePathKey);
+                SvgPathItem pathItem = paths[pathKey];
+                RemovePlanePath(pathItem.MappedPlanePathKey);
                 deleted++;
             }
         }
@@ -1118,12 +1118,12 @@ namespace tortario.controls
         /// </summary>
         private void ShowPreviousPlaneUnderlay()
         {
-            int nextIndex = plane.OrderIndex - 1;
+            int previousIndex = plane.OrderIndex - 1;
 
-            if (nextIndex >= 0)
+            if (previousIndex >= 0)
             {
                 List<string> sourcePlaneOrder = engine.GetSourcePlaneOrder(SourceKey);
-                string prevPlaneKey = sourcePlaneOrder[nextIndex];
+                string prevPlaneKey = sourcePlaneOrder[previousIndex];
                 underlayPlaneKey = prevPlaneKey;
 
                 ShowUnderlayImage(underlayPlaneKey);
@@ -1298,11 +1298,11 @@ namespace tortario.controls
             // An empty path adds nothing. A repeated type name throws in svgShapeTypeImages.Add.
             if (!string.IsNullOrEmpty(svgPathText))
             {
-                string path = GetSvgText(svgPathText);
+                string svgText = GetSvgText(svgPathText);
 
                 // The SVG is rasterised once here, and the bitmap is reused for both the button
                 // and the drag popup.
-                Svg.SvgDocument doc = Svg.SvgDocument.Open<Svg.SvgDocument>(GenerateStreamFromString(path));
+                Svg.SvgDocument doc = Svg.SvgDocument.Open<Svg.SvgDocument>(GenerateStreamFromString(svgText));
                 Bitmap bmp = doc.Draw();
 
                 BitmapImage bitmapImage = ToBitmapImage(bmp);
@@ -1323,7 +1323,7 @@ namespace tortario.controls
                 buttonImageGrid.Height = SHAPE_BUTTON_IMAGE_HEIGHT;
 
                 buttonTextGrid.Width = SHAPE_BUTTON_WIDTH;
-                buttonTextGrid.Height = 24;
+                buttonTextGrid.Height = SHAPE_BUTTON_TEXT_HEIGHT;
 
                 System.Windows.Controls.Image buttonImage = new System.Windows.Controls.Image();
                 buttonImage.Source = bitmapImage;

@@ -42,7 +42,7 @@ namespace tortario.controls
         w.Panel = shapePanel;
         w.ActionButtonText = shapeType.ToString();
         w.ActivateEditMode();
-        w.Width = 300;
+        w.Width = DEFAULT_SHAPE_POPUP_WIDTH;
         w.Panel.SetJson(jsonText);
         if (w.ShowDialog() == true)
         {
@@ -217,7 +217,7 @@ namespace tortario.controls
     /// </summary>
     private string CreateDefaultShapeJson(ShapeType shapeType, string name, float x, float y)
     {
-      var defaultShape3dPanels = GetCommonPanels(name, x, y);
+      var defaultShapePanels = GetCommonPanels(name, x, y);
 
       // Curved shapes share this point count for their arcs and outlines.
       int circlePoints = 32;
@@ -225,86 +225,86 @@ namespace tortario.controls
       switch (shapeType)
       {
         case ShapeType.Capsule:
-          defaultShape3dPanels.Add(new StringValuePanel("Shape Type", "capsule"));
-          defaultShape3dPanels.Add(new FloatValuePanel("Width", 4));
-          defaultShape3dPanels.Add(new FloatValuePanel("Height", 2));
-          defaultShape3dPanels.Add(new IntValuePanel("Arc Points", circlePoints));
+          defaultShapePanels.Add(new StringValuePanel("Shape Type", "capsule"));
+          defaultShapePanels.Add(new FloatValuePanel("Width", 4));
+          defaultShapePanels.Add(new FloatValuePanel("Height", 2));
+          defaultShapePanels.Add(new IntValuePanel("Arc Points", circlePoints));
           break;
 
         case ShapeType.Chevron:
-          defaultShape3dPanels.Add(new StringValuePanel("Shape Type", "chevron"));
-          defaultShape3dPanels.Add(new FloatValuePanel("Width", 2));
-          defaultShape3dPanels.Add(new FloatValuePanel("Height", 2));
+          defaultShapePanels.Add(new StringValuePanel("Shape Type", "chevron"));
+          defaultShapePanels.Add(new FloatValuePanel("Width", 2));
+          defaultShapePanels.Add(new FloatValuePanel("Height", 2));
           break;
 
         case ShapeType.Circle:
-          defaultShape3dPanels.Add(new StringValuePanel("Shape Type", "circle"));
-          defaultShape3dPanels.Add(new FloatValuePanel("Radius", 1));
-          defaultShape3dPanels.Add(new IntValuePanel("Circle Points", circlePoints));
+          defaultShapePanels.Add(new StringValuePanel("Shape Type", "circle"));
+          defaultShapePanels.Add(new FloatValuePanel("Radius", 1));
+          defaultShapePanels.Add(new IntValuePanel("Circle Points", circlePoints));
           break;
 
         case ShapeType.Ellipse:
-          defaultShape3dPanels.Add(new StringValuePanel("Shape Type", "ellipse"));
-          defaultShape3dPanels.Add(new FloatValuePanel("Width", 4));
-          defaultShape3dPanels.Add(new FloatValuePanel("Height", 2));
-          defaultShape3dPanels.Add(new IntValuePanel("Ellipse Points", circlePoints));
+          defaultShapePanels.Add(new StringValuePanel("Shape Type", "ellipse"));
+          defaultShapePanels.Add(new FloatValuePanel("Width", 4));
+          defaultShapePanels.Add(new FloatValuePanel("Height", 2));
+          defaultShapePanels.Add(new IntValuePanel("Ellipse Points", circlePoints));
           break;
 
         case ShapeType.EllipseRing:
-          defaultShape3dPanels.Add(new StringValuePanel("Shape Type", "ellipsering"));
-          defaultShape3dPanels.Add(new FloatValuePanel("Outer Width", 4));
-          defaultShape3dPanels.Add(new FloatValuePanel("Outer Height", 2));
-          defaultShape3dPanels.Add(new FloatValuePanel("Inner Width", 3));
-          defaultShape3dPanels.Add(new FloatValuePanel("Inner Height", 1));
-          defaultShape3dPanels.Add(new IntValuePanel("Ellipse Points", circlePoints));
+          defaultShapePanels.Add(new StringValuePanel("Shape Type", "ellipsering"));
+          defaultShapePanels.Add(new FloatValuePanel("Outer Width", 4));
+          defaultShapePanels.Add(new FloatValuePanel("Outer Height", 2));
+          defaultShapePanels.Add(new FloatValuePanel("Inner Width", 3));
+          defaultShapePanels.Add(new FloatValuePanel("Inner Height", 1));
+          defaultShapePanels.Add(new IntValuePanel("Ellipse Points", circlePoints));
           break;
 
         case ShapeType.Hexagon:
-          defaultShape3dPanels.Add(new StringValuePanel("Shape Type", "hexagon"));
-          defaultShape3dPanels.Add(new FloatValuePanel("Radius", 1));
+          defaultShapePanels.Add(new StringValuePanel("Shape Type", "hexagon"));
+          defaultShapePanels.Add(new FloatValuePanel("Radius", 1));
           break;
 
         case ShapeType.Pentagon:
-          defaultShape3dPanels.Add(new StringValuePanel("Shape Type", "pentagon"));
-          defaultShape3dPanels.Add(new FloatValuePanel("Radius", 1));
+          defaultShapePanels.Add(new StringValuePanel("Shape Type", "pentagon"));
+          defaultShapePanels.Add(new FloatValuePanel("Radius", 1));
           break;
 
         case ShapeType.Polygon:
-          defaultShape3dPanels.Add(new StringValuePanel("Shape Type", "polygon"));
-          defaultShape3dPanels.Add(new StringValuePanel("Polygon WKT", "POLYGON ((-1 -0.8,  1 -1,  0.8 0.8,  0 -0.2,  -0.5 0.6, -1 -0.8))"));
+          defaultShapePanels.Add(new StringValuePanel("Shape Type", "polygon"));
+          defaultShapePanels.Add(new StringValuePanel("Polygon WKT", "POLYGON ((-1 -0.8,  1 -1,  0.8 0.8,  0 -0.2,  -0.5 0.6, -1 -0.8))"));
           break;
 
         case ShapeType.Rectangle:
-          defaultShape3dPanels.Add(new StringValuePanel("Shape Type", "rectangle"));
-          defaultShape3dPanels.Add(new FloatValuePanel("Width", 4));
-          defaultShape3dPanels.Add(new FloatValuePanel("Height", 2));
+          defaultShapePanels.Add(new StringValuePanel("Shape Type", "rectangle"));
+          defaultShapePanels.Add(new FloatValuePanel("Width", 4));
+          defaultShapePanels.Add(new FloatValuePanel("Height", 2));
           break;
 
         case ShapeType.Rhombus:
-          defaultShape3dPanels.Add(new StringValuePanel("Shape Type", "rhombus"));
-          defaultShape3dPanels.Add(new FloatValuePanel("Width", 2));
-          defaultShape3dPanels.Add(new FloatValuePanel("Height", 2));
+          defaultShapePanels.Add(new StringValuePanel("Shape Type", "rhombus"));
+          defaultShapePanels.Add(new FloatValuePanel("Width", 2));
+          defaultShapePanels.Add(new FloatValuePanel("Height", 2));
           break;
 
         case ShapeType.Ring:
-          defaultShape3dPanels.Add(new StringValuePanel("Shape Type", "ring"));
-          defaultShape3dPanels.Add(new FloatValuePanel("Outer Radius", 1));
-          defaultShape3dPanels.Add(new FloatValuePanel("Inner Radius", 0.8f));
-          defaultShape3dPanels.Add(new IntValuePanel("Circle Points", circlePoints));
+          defaultShapePanels.Add(new StringValuePanel("Shape Type", "ring"));
+          defaultShapePanels.Add(new FloatValuePanel("Outer Radius", 1));
+          defaultShapePanels.Add(new FloatValuePanel("Inner Radius", 0.8f));
+          defaultShapePanels.Add(new IntValuePanel("Circle Points", circlePoints));
           break;
 
         case ShapeType.RingWedge:
-          defaultShape3dPanels.Add(new StringValuePanel("Shape Type", "ringwedge"));
-          defaultShape3dPanels.Add(new FloatValuePanel("Outer Radius", 1));
-          defaultShape3dPanels.Add(new FloatValuePanel("Inner Radius", 0.8f));
+          defaultShapePanels.Add(new StringValuePanel("Shape Type", "ringwedge"));
+          defaultShapePanels.Add(new FloatValuePanel("Outer Radius", 1));
+          defaultShapePanels.Add(new FloatValuePanel("Inner Radius", 0.8f));
           // The angle is in radians: 1.5 * PI is 270 degrees.
-          defaultShape3dPanels.Add(new FloatValuePanel("Angle", (float)Math.PI * 1.5f));
-          defaultShape3dPanels.Add(new IntValuePanel("Arc Points", circlePoints));
+          defaultShapePanels.Add(new FloatValuePanel("Angle", (float)Math.PI * 1.5f));
+          defaultShapePanels.Add(new IntValuePanel("Arc Points", circlePoints));
           break;
 
         case ShapeType.Square:
-          defaultShape3dPanels.Add(new StringValuePanel("Shape Type", "square"));
-          defaultShape3dPanels.Add(new FloatValuePanel("Length", 2));
+          defaultShapePanels.Add(new StringValuePanel("Shape Type", "square"));
+          defaultShapePanels.Add(new FloatValuePanel("Length", 2));
           break;
 
         case ShapeType.Svg:
@@ -316,50 +316,48 @@ namespace tortario.controls
             defaultLeafPath = this.fileSvgDragPath;
           }
 
-          defaultShape3dPanels.Add(new StringValuePanel("Shape Type", "svg"));
-          defaultShape3dPanels.Add(new FloatValuePanel("Width", 2));
-          defaultShape3dPanels.Add(new FloatValuePanel("Height", 2));
-          defaultShape3dPanels.Add(new IntValuePanel("Sampling Level", 5));
-          defaultShape3dPanels.Add(new FileValuePanel("Svg Path", defaultLeafPath));
+          defaultShapePanels.Add(new StringValuePanel("Shape Type", "svg"));
+          defaultShapePanels.Add(new FloatValuePanel("Width", 2));
+          defaultShapePanels.Add(new FloatValuePanel("Height", 2));
+          defaultShapePanels.Add(new IntValuePanel("Sampling Level", 5));
+          defaultShapePanels.Add(new FileValuePanel("Svg Path", defaultLeafPath));
           break;
 
         case ShapeType.Text:
           string defaultFontKey = Settings.DefaultFontKey;
-          defaultShape3dPanels.Add(new StringValuePanel("Shape Type", "text"));
-          defaultShape3dPanels.Add(new StringValuePanel("Text", "T"));
-          defaultShape3dPanels.Add(new FontDictionaryValuePanel("Font", Settings.FontFiles, defaultFontKey));
-          defaultShape3dPanels.Add(new FloatValuePanel("Height", 2));
+          defaultShapePanels.Add(new StringValuePanel("Shape Type", "text"));
+          defaultShapePanels.Add(new StringValuePanel("Text", "T"));
+          defaultShapePanels.Add(new FontDictionaryValuePanel("Font", Settings.FontFiles, defaultFontKey));
+          defaultShapePanels.Add(new FloatValuePanel("Height", 2));
           break;
 
         case ShapeType.Trapezoid:
-          defaultShape3dPanels.Add(new StringValuePanel("Shape Type", "trapezoid"));
-          defaultShape3dPanels.Add(new FloatValuePanel("Top Width", 2));
-          defaultShape3dPanels.Add(new FloatValuePanel("Bottom Width", 4));
-          defaultShape3dPanels.Add(new FloatValuePanel("Height", 2));
+          defaultShapePanels.Add(new StringValuePanel("Shape Type", "trapezoid"));
+          defaultShapePanels.Add(new FloatValuePanel("Top Width", 2));
+          defaultShapePanels.Add(new FloatValuePanel("Bottom Width", 4));
+          defaultShapePanels.Add(new FloatValuePanel("Height", 2));
           break;
 
         case ShapeType.Triangle:
-          defaultShape3dPanels.Add(new StringValuePanel("Shape Type", "triangle"));
-          defaultShape3dPanels.Add(new FloatValuePanel("X1", -1));
-          defaultShape3dPanels.Add(new FloatValuePanel("Y1", -1));
-          defaultShape3dPanels.Add(new FloatValuePanel("X2", 1));
-          defaultShape3dPanels.Add(new FloatValuePanel("Y2", -1));
-          defaultShape3dPanels.Add(new FloatValuePanel("X3", 0));
-          defaultShape3dPanels.Add(new FloatValuePanel("Y3", 1));
+          defaultShapePanels.Add(new StringValuePanel("Shape Type", "triangle"));
+          defaultShapePanels.Add(new FloatValuePanel("X1", -1));
+          defaultShapePanels.Add(new FloatValuePanel("Y1", -1));
+          defaultShapePanels.Add(new FloatValuePanel("X2", 1));
+          defaultShapePanels.Add(new FloatValuePanel("Y2", -1));
+          defaultShapePanels.Add(new FloatValuePanel("X3", 0));
+          defaultShapePanels.Add(new FloatValuePanel("Y3", 1));
           break;
 
         case ShapeType.Wedge:
-          defaultShape3dPanels.Add(new StringValuePanel("Shape Type", "wedge"));
-          defaultShape3dPanels.Add(new FloatValuePanel("Radius", 1));
+          defaultShapePanels.Add(new StringValuePanel("Shape Type", "wedge"));
+          defaultShapePanels.Add(new FloatValuePanel("Radius", 1));
           // 0.75 * PI radians is 135 degrees.
-          defaultShape3dPanels.Add(new FloatValuePanel("Angle", (float)Math.PI * 0.75f));
-          defaultShape3dPanels.Add(new IntValuePanel("Arc Points", circlePoints));
+          defaultShapePanels.Add(new FloatValuePanel("Angle", (float)Math.PI * 0.75f));
+          defaultShapePanels.Add(new IntValuePanel("Arc Points", circlePoints));
           break;
       }
 
-      string defaultJson = GetJsonFromValues(defaultShape3dPanels);
-
-      return defaultJson;
+      return GetJsonFromValues(defaultShapePanels);
     }
 
     private PathPanel CreatePathPanelFromType(PathType pathType)
@@ -400,7 +398,7 @@ namespace tortario.controls
         w.Panel = shapePanel;
         w.ActionButtonText = shapeType.ToString();
         w.ActivateAddMode();
-        w.Width = 300;
+        w.Width = DEFAULT_SHAPE_POPUP_WIDTH;
         if (w.ShowDialog() == true)
         {
           string newJson = w.Panel.GetJson();
@@ -595,8 +593,8 @@ namespace tortario.controls
 
       // The grid area is a fixed 2400 units scaled by zoom. For example, zoom 0.5 gives 1200
       // pixels.
-      double gridWidth = 2400 * scaleX;
-      double gridHeight = 2400 * scaleY;
+      double gridWidth = GRID_WIDTH * scaleX;
+      double gridHeight = GRID_HEIGHT * scaleY;
 
       SetGridArea(gridWidth, gridHeight);
 
@@ -631,14 +629,14 @@ namespace tortario.controls
       double xZoomAndCenter = xGridCenter * transformZoom.ScaleX;
       yGridCenter *= transformZoom.ScaleY;
 
-      double xScrollViewCenter = scrollGrid.ActualWidth;
-      double yScrollViewCenter = scrollGrid.ActualHeight;
+      double scrollViewWidth = scrollGrid.ActualWidth;
+      double scrollViewHeight = scrollGrid.ActualHeight;
 
       // The offset places the target at the viewport centre. For example, target 600 px and
       // viewport 400 px gives offset 400. ScrollViewer clamps offsets outside its scrollable
       // range.
-      double xOffset = (xZoomAndCenter - xScrollViewCenter * 0.5d);
-      double yOffset = (yGridCenter - yScrollViewCenter * 0.5d);
+      double xOffset = (xZoomAndCenter - scrollViewWidth * 0.5d);
+      double yOffset = (yGridCenter - scrollViewHeight * 0.5d);
 
       scrollGrid.ScrollToHorizontalOffset(xOffset);
       scrollGrid.ScrollToVerticalOffset(yOffset);

@@ -31,8 +31,8 @@ namespace tortario.controls
 			// engine.
 			if (markerActive)
 			{
-				markerUnitX = (float)rulerTop.GetUnitValue((double)markerX);
-				markerUnitY = (float)rulerLeft.GetUnitValue((double)markerY);
+				markerUnitX = (float)rulerTop.GetUnitValue(markerX);
+				markerUnitY = (float)rulerLeft.GetUnitValue(markerY);
 			}
 			engine.GridPunchSourcePlaneItems(SourceKey, plane.Key, itemKeys, countX, countY, stepSizeX, stepSizeY, markerUnitX, markerUnitY);
 		}
@@ -354,7 +354,7 @@ namespace tortario.controls
 			window.Owner = Window.GetWindow(this);
 			window.ActionButtonText = operationName;
 			window.ActivateOperationMode();
-			window.Width = 300;
+			window.Width = DEFAULT_OPERATION_POPUP_WIDTH;
 			return window;
 		}
 
@@ -364,7 +364,7 @@ namespace tortario.controls
 			window.Owner = Window.GetWindow(this);
 			window.ActionButtonText = generateName;
 			window.ActivateOperationMode();
-			window.Width = 300;
+			window.Width = DEFAULT_OPERATION_POPUP_WIDTH;
 			return window;
 		}
 
@@ -391,12 +391,12 @@ namespace tortario.controls
 			if (this.selectedItemKeys.Count > 0)
 			{
 				var window = CreateOperationWindow("Morph");
-				var bufferPanel = new controls.operations.MorphEditorPanel();
-				window.Panel = bufferPanel;
+				var morphPanel = new controls.operations.MorphEditorPanel();
+				window.Panel = morphPanel;
 				bool? result = window.ShowDialog();
 				if (result == true)
 				{
-					float bufferDistance = bufferPanel.BufferDistance;
+					float bufferDistance = morphPanel.BufferDistance;
 					HideRotationHandle();
 					List<string> itemKeys = GetSelectedPlaneItemKeys();
 					engine.MorphSourcePlaneItems(SourceKey, plane.Key, itemKeys, bufferDistance);
@@ -429,12 +429,12 @@ namespace tortario.controls
 			if (this.selectedItemKeys.Count > 0)
 			{
 				var window = CreateOperationWindow("Border");
-				var bufferPanel = new controls.operations.BorderEditorPanel();
-				window.Panel = bufferPanel;
+				var borderPanel = new controls.operations.BorderEditorPanel();
+				window.Panel = borderPanel;
 				bool? result = window.ShowDialog();
 				if (result == true)
 				{
-					float wallThickness = bufferPanel.WallThickness;
+					float wallThickness = borderPanel.WallThickness;
 					HideRotationHandle();
 					List<string> itemKeys = GetSelectedPlaneItemKeys();
 					engine.BorderSourcePlaneItems(SourceKey, plane.Key, itemKeys, wallThickness);
@@ -599,8 +599,7 @@ namespace tortario.controls
 					// are ignored.
 					for (int i = 0; i < array.Length; i++)
 					{
-						string url = array.GetValue(i).ToString();
-						string path = url;
+						string path = array.GetValue(i).ToString();
 						string extension = Path.GetExtension(path).ToLower();
 
 						if (extension == ".svg")
@@ -609,7 +608,7 @@ namespace tortario.controls
 							svgButtonMouseDownName = "svg";
 							svgButtonDragging = true;
 							svgButtonMouseStart = e.GetPosition(this);
-							imagePopupSvgButton.Source = (ImageSource)svgShapeTypeImages["Svg"];
+							imagePopupSvgButton.Source = svgShapeTypeImages["Svg"];
 							fileSvgDrag = true;
 							fileSvgDragPath = path;
 							popupSvgButton.Placement = PlacementMode.Relative;
@@ -839,8 +838,8 @@ namespace tortario.controls
 			int screenRow = (int)posScreen.Y / (int)brushScreenRect.Height;
 			brushScreenOffsetX = screenCol * brushScreenRect.Width;
 			brushScreenOffsetY = screenRow * brushScreenRect.Height;
-			brushWindow.Left = (double)brushScreenOffsetX;
-			brushWindow.Top = (double)brushScreenOffsetY;
+			brushWindow.Left = brushScreenOffsetX;
+			brushWindow.Top = brushScreenOffsetY;
 			this.brushActive = true;
 		}
 
@@ -852,8 +851,8 @@ namespace tortario.controls
 		{
 			double rotation = item.Rotation;
 			hosted_controls.BoundingBoxState state = new hosted_controls.BoundingBoxState();
-			double sin2 = Math.Sin(rotation);
-			double cos2 = Math.Cos(rotation);
+			double sin = Math.Sin(rotation);
+			double cos = Math.Cos(rotation);
 			double originX = item.CanvasX;
 			double originY = item.CanvasY;
 			double halfWidth = item.CanvasWidth * 0.5;
@@ -867,17 +866,17 @@ namespace tortario.controls
 			double minY = double.MaxValue;
 			double maxX = double.MinValue;
 			double maxY = double.MinValue;
-			foreach (var px in pts)
+			foreach (var corner in pts)
 			{
 				// Rotates each corner about the item centre using x' = x*cos - y*sin and y' =
 				// x*sin + y*cos, so the box covers the rotated rectangle. At a rotation of 90
 				// degrees a 40 by 20 item gives a box 20 wide and 40 tall.
-				double opx = px.X - originX;
-				double opy = px.Y - originY;
-				double rPy = (opx * cos2) - (opy * sin2);
-				double rPx = (opx * sin2) + (opy * cos2);
-				double uPx = rPy + originX;
-				double uPy = rPx + originY;
+				double opx = corner.X - originX;
+				double opy = corner.Y - originY;
+				double rotatedX = (opx * cos) - (opy * sin);
+				double rotatedY = (opx * sin) + (opy * cos);
+				double uPx = rotatedX + originX;
+				double uPy = rotatedY + originY;
 				minX = Math.Min(uPx, minX);
 				minY = Math.Min(uPy, minY);
 				maxX = Math.Max(uPx, maxX);
@@ -904,8 +903,8 @@ namespace tortario.controls
 		private hosted_controls.BoundingBoxState CalculateAabb(double width, double height, double rotation)
 		{
 			hosted_controls.BoundingBoxState state = new hosted_controls.BoundingBoxState();
-			double sin2 = Math.Sin(rotation);
-			double cos2 = Math.Cos(rotation);
+			double sin = Math.Sin(rotation);
+			double cos = Math.Cos(rotation);
 			double originX = 0;
 			double originY = 0;
 			double halfWidth = width * 0.5;
@@ -919,14 +918,14 @@ namespace tortario.controls
 			double minY = double.MaxValue;
 			double maxX = double.MinValue;
 			double maxY = double.MinValue;
-			foreach (var px in pts)
+			foreach (var corner in pts)
 			{
-				double opx = px.X - originX;
-				double opy = px.Y - originY;
-				double rPy = (opx * cos2) - (opy * sin2);
-				double rPx = (opx * sin2) + (opy * cos2);
-				double uPx = rPy + originX;
-				double uPy = rPx + originY;
+				double opx = corner.X - originX;
+				double opy = corner.Y - originY;
+				double rotatedX = (opx * cos) - (opy * sin);
+				double rotatedY = (opx * sin) + (opy * cos);
+				double uPx = rotatedX + originX;
+				double uPy = rotatedY + originY;
 				minX = Math.Min(uPx, minX);
 				minY = Math.Min(uPy, minY);
 				maxX = Math.Max(uPx, maxX);

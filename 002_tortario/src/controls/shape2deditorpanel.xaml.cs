@@ -422,40 +422,40 @@ namespace tortario.controls
             float maxX = float.MinValue;
             float maxY = float.MinValue;
             //Get min and max points for bounding box
-            List<Point> points2 = new List<Point>();
+            List<Point> unitPoints = new List<Point>();
             int i = 0;
             double area = 0;
             foreach (Point p in points)
             {
                 double x = this.gridLinesShapes.GetHorizontalUnitValue(p.X);
                 double y = this.gridLinesShapes.GetVerticalUnitValue(p.Y);
-                points2.Add(new Point(x, y));
+                unitPoints.Add(new Point(x, y));
                 minX = (float)Math.Min(minX, x);
                 minY = (float)Math.Min(minY, y);
                 maxX = (float)Math.Max(maxX, x);
                 maxY = (float)Math.Max(maxY, y);
 
                 //Get area in points
-                double px1 = 0;
-                double py1 = 0;
-                Point np;
+                double nextX = 0;
+                double nextY = 0;
+                Point nextPoint;
                 // The last vertex pairs with the first to close the ring, so the closing edge
                 // counts toward the sum.
                 if (i == points.Count - 1)
                 {
-                    np = points[0];
+                    nextPoint = points[0];
                 }
                 else
                 {
-                    np = points[i + 1];
+                    nextPoint = points[i + 1];
                 }
 
                 // The next point is converted to grid units too, so both ends of each edge use the
                 // same units as x and y.
-                px1 = this.gridLinesShapes.GetHorizontalUnitValue(np.X);
-                py1 = this.gridLinesShapes.GetVerticalUnitValue(np.Y);
+                nextX = this.gridLinesShapes.GetHorizontalUnitValue(nextPoint.X);
+                nextY = this.gridLinesShapes.GetVerticalUnitValue(nextPoint.Y);
 
-                area += (px1 - x) * (py1 + y);
+                area += (nextX - x) * (nextY + y);
                 i++;
             }
 
@@ -469,12 +469,12 @@ namespace tortario.controls
             // reversed as well.
             if (area >= 0)
             {
-                points2.Reverse();
+                unitPoints.Reverse();
             }
 
-            for (int j = 0; j < points2.Count; j++)
+            for (int j = 0; j < unitPoints.Count; j++)
             {
-                Point p = points2[j];
+                Point p = unitPoints[j];
 
                 float xValue = (float)p.X;
                 float yValue = (float)p.Y;
