@@ -33,7 +33,7 @@ namespace tortario.controls
         /// </summary>
         private void RaiseOrientationSelected(float rotationX, float rotationY)
         {
-            OrientationSelected?.Invoke(this, new OrientationSelectedEventArgs((float)rotationX, (float)rotationY));
+            OrientationSelected?.Invoke(this, new OrientationSelectedEventArgs(rotationX, rotationY));
         }
 
         private void btnPopupClose_Click(object sender, RoutedEventArgs e)

@@ -76,8 +76,8 @@ namespace tortario.controls
             var hueColor = (Color)this.Resources["CurrentColor"];
             this.colorBrush = new LinearGradientBrush(Colors.White, hueColor, new Point(0, 0), new Point(1, 0));
             this.opacityBrush = new LinearGradientBrush(
-                Color.FromArgb(255, 255, 255, 255),
-                Color.FromArgb(255, 0, 0, 0),
+                Colors.White,
+                Colors.Black,
                   new Point(0, 0), new Point(0, 1));
         }
 
@@ -221,8 +221,7 @@ namespace tortario.controls
                 {
                     try
                     {
-                        object colVal = ColorConverter.ConvertFromString(colorText);
-                        SetColor((Color)colVal);
+                        SetColor((Color)ColorConverter.ConvertFromString(colorText));
 
                         RaiseColorSelected(this.color);
 
@@ -430,16 +429,16 @@ namespace tortario.controls
             Color hueClr = GetRelativeColor(hueBrush.GradientStops, offset);
             SetCurrentHueColor(hueClr);
 
-            // 4 is half the 8-pixel bar height, which centres the bar on the hue.
-            hueSelectionBar.SetValue(Canvas.TopProperty, yPosition - 4);
+            // Half the 8-pixel bar height, which centres the bar on the hue.
+            hueSelectionBar.SetValue(Canvas.TopProperty, yPosition - HALF_HUE_SELECTOR_SIZE);
         }
 
         private void GridHue_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            Point pointToWindow = e.GetPosition(gridHue);
+            Point mousePosition = e.GetPosition(gridHue);
             // The rectangle has an 8-pixel margin inside the grid, so it is subtracted to get
             // rectangle coordinates.
-            MoveHue(pointToWindow.Y - GRID_HUE_MARGIN);
+            MoveHue(mousePosition.Y - GRID_HUE_MARGIN);
 
             this.colorMouseMoveStarted = false;
             this.hueMouseMoveStarted = true;
@@ -450,8 +449,8 @@ namespace tortario.controls
 
         private void GridColor_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            Point pointToWindow = e.GetPosition(gridColor);
-            MoveColor(pointToWindow.X - GRID_COLOR_MARGIN, pointToWindow.Y - GRID_COLOR_MARGIN);
+            Point mousePosition = e.GetPosition(gridColor);
+            MoveColor(mousePosition.X - GRID_COLOR_MARGIN, mousePosition.Y - GRID_COLOR_MARGIN);
 
             this.colorMouseMoveStarted = true;
             this.hueMouseMoveStarted = false;
@@ -477,13 +476,13 @@ namespace tortario.controls
         {
             if (this.colorMouseMoveStarted)
             {
-                Point pointToWindow = e.GetPosition(gridColor);
-                MoveColor(pointToWindow.X - GRID_COLOR_MARGIN, pointToWindow.Y - GRID_COLOR_MARGIN);
+                Point mousePosition = e.GetPosition(gridColor);
+                MoveColor(mousePosition.X - GRID_COLOR_MARGIN, mousePosition.Y - GRID_COLOR_MARGIN);
             }
             else if (this.hueMouseMoveStarted)
             {
-                Point pointToWindow = e.GetPosition(gridHue);
-                MoveHue(pointToWindow.Y - GRID_HUE_MARGIN);
+                Point mousePosition = e.GetPosition(gridHue);
+                MoveHue(mousePosition.Y - GRID_HUE_MARGIN);
             }
         }
 
@@ -616,7 +615,7 @@ namespace tortario.controls
 
                 // Palette picks raise only ColorChanged. The popup stays open and the selectors do
                 // not move.
-                SetColor((Color)c);
+                SetColor(c);
                 RaiseColorChanged(c);
             }
         }

@@ -86,7 +86,7 @@ namespace tortario.controls
             Color currentColor = (Color)Resources["CurrentColor"];
 
             colorBrush = new LinearGradientBrush(Colors.White, currentColor, new Point(0, 0), new Point(1, 0));
-            opacityBrush = new LinearGradientBrush(Color.FromArgb(255, 255, 255, 255), Color.FromArgb(255, 0, 0, 0), new Point(0, 0), new Point(0, 1));
+            opacityBrush = new LinearGradientBrush(Colors.White, Colors.Black, new Point(0, 0), new Point(0, 1));
         }
 
         private void SetSelectedColor(Color value)
@@ -108,8 +108,8 @@ namespace tortario.controls
             // together.
             HsvColor hsv = ColorToHsv(color);
 
-            double yPositionHue = hsv.H;
-            double hueYPosition = rectangleHue.Height * yPositionHue;
+            double hueFraction = hsv.H;
+            double hueYPosition = rectangleHue.Height * hueFraction;
             this.MoveHue(hueYPosition);
 
             // Get color position
@@ -546,11 +546,11 @@ namespace tortario.controls
         {
             if (sender is Button)
             {
-                string color = ((Button)sender).Tag.ToString();
+                string colorHex = ((Button)sender).Tag.ToString();
 
                 // The hex goes through the text box, so palette clicks use the same parsing,
                 // swatch update and ColorSelected event as typed input.
-                this.tbColor.Text = color;
+                this.tbColor.Text = colorHex;
                 this.UpdateColor();
             }
         }

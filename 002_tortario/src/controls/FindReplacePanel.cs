@@ -280,17 +280,17 @@ namespace tortario.controls {
 
                 // A copy is selected so the stored result keeps its original offsets for the
                 // following lookups.
-                var nextResult = new LocalSearchResult();
+                var shiftedResult = new LocalSearchResult();
                 // Stored results keep their offsets from before any replacement, so each is
                 // shifted by the total length change of the replacements already made. Replacing
                 // "cat" with "tiger", a match stored at 10 is selected at 12 after one earlier
                 // replacement.
-                nextResult.StartOffset = result.StartOffset + replaceExtraOffset;
-                nextResult.EndOffset = result.EndOffset + replaceExtraOffset;
-                nextResult.Length = result.Length;
-                nextResult.Data = result.Data;
+                shiftedResult.StartOffset = result.StartOffset + replaceExtraOffset;
+                shiftedResult.EndOffset = result.EndOffset + replaceExtraOffset;
+                shiftedResult.Length = result.Length;
+                shiftedResult.Data = result.Data;
 
-                this.SelectResult(nextResult);
+                this.SelectResult(shiftedResult);
                 this.textArea.Selection.ReplaceSelectionWithText(replaceText);
                 replaceExtraOffset = replaceExtraOffset + extraOffset;
                 result = this.renderer.CurrentResults.FindFirstSegmentWithStartAfter(currentOffset);

@@ -335,11 +335,10 @@ namespace tortario.controls {
 		/// the horizontal axis.
 		/// </summary>
 		private UIElement DrawHorizontalLine(double sizePosition, SolidColorBrush brush) {
-			double position = sizePosition;
 			Line line = new Line();
-			line.X1 = position;
+			line.X1 = sizePosition;
 			line.Y1 = 0;
-			line.X2 = position;
+			line.X2 = sizePosition;
 			// Uses the height at draw time, so a resize needs another Refresh to extend the lines.
 			line.Y2 = ActualHeight;
 			line.Stroke = brush;
@@ -348,12 +347,11 @@ namespace tortario.controls {
 			return line;
 		}
 		private UIElement DrawVerticalLine(double sizePosition, SolidColorBrush brush) {
-			double position = sizePosition;
 			Line line = new Line();
 			line.X1 = 0;
-			line.Y1 = position;
+			line.Y1 = sizePosition;
 			line.X2 = ActualWidth;
-			line.Y2 = position;
+			line.Y2 = sizePosition;
 			line.Stroke = brush;
 			line.StrokeThickness = 1;
 			canvasGrid.Children.Add(line);

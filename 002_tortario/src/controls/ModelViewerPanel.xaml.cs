@@ -105,9 +105,9 @@ namespace tortario.controls
             firstLoad = true;
 
             // Load images:
-            string current_dir = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "images");
-            string load_image_path = System.IO.Path.Combine(current_dir, "ic_vertical_align_top_white_24dp.png");
-            string stop_image_path = System.IO.Path.Combine(current_dir, "ic_stop_white_24dp.png");
+            string images_dir = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "images");
+            string load_image_path = System.IO.Path.Combine(images_dir, "ic_vertical_align_top_white_24dp.png");
+            string stop_image_path = System.IO.Path.Combine(images_dir, "ic_stop_white_24dp.png");
 
             loadImage = new BitmapImage(new Uri(load_image_path));
             stopImage = new BitmapImage(new Uri(stop_image_path));

@@ -273,7 +273,7 @@ namespace tortario.controls
                 {
                     this.RefreshView();
 
-                    this.RaiseViewSetupAsync();
+                    this.RaiseViewSetup();
                 }
             }
         }
@@ -435,7 +435,7 @@ namespace tortario.controls
                 ExpandRequested(this, new ExpandRequestedEventArgs(expanded));
         }
 
-        private void RaiseViewSetupAsync()
+        private void RaiseViewSetup()
         {
             // Invoke runs the handlers on this panel's dispatcher thread and returns only after
             // they finish.

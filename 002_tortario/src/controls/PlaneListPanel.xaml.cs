@@ -320,8 +320,8 @@ namespace tortario.controls {
             {
                 if (!string.IsNullOrEmpty(this.copyPlaneKey))
                 {
-                    string copyKey = this.selectedPlaneKey;
-                     this.engine.PasteSourcePlane(this.SourceKey, this.copyPlaneKey, copyKey, true);
+                    string targetPlaneKey = this.selectedPlaneKey;
+                     this.engine.PasteSourcePlane(this.SourceKey, this.copyPlaneKey, targetPlaneKey, true);
                 }
             }
         }

@@ -248,13 +248,13 @@ namespace tortario.controls {
             base.OnDrop(e);
             if (e.Data.GetDataPresent(DataFormats.StringFormat) && e.Data.GetDataPresent("Int32"))
             {
-                string key = (string)e.Data.GetData(DataFormats.StringFormat);
+                string draggedPlaneKey = (string)e.Data.GetData(DataFormats.StringFormat);
                 // Both the string format and the "Int32" entry are checked before they are read.
-                int value = (int)e.Data.GetData("Int32");
-                if (value > -1)
+                int draggedOrderIndex = (int)e.Data.GetData("Int32");
+                if (draggedOrderIndex > -1)
                 {
-                    int orderDelta = this.plane.OrderIndex - value;
-                    this.RaisePlaneOrderChanged(key, orderDelta);
+                    int orderDelta = this.plane.OrderIndex - draggedOrderIndex;
+                    this.RaisePlaneOrderChanged(draggedPlaneKey, orderDelta);
                 }
             }
             e.Effects = DragDropEffects.None;

@@ -102,18 +102,17 @@ namespace tortario.controls
         }
         private BoundingBoxState CalculateAabb(SvgItem item)
         {
-            // The value is in radians despite the name, converted from the stored start angle in
-            // degrees.
-            double degrees = (Math.PI * startRotationAngle) / 180.0;
+            // Converted to radians from the stored start angle in degrees.
+            double radians = (Math.PI * startRotationAngle) / 180.0;
             BoundingBoxState result = new BoundingBoxState();
 
-            double sineTheta = Math.Sin(degrees);
-            double cosineTheta = Math.Cos(degrees);
+            double sineTheta = Math.Sin(radians);
+            double cosineTheta = Math.Cos(radians);
 
             double x = item.CanvasX;
             double y = item.CanvasY;
-            double width = item.CanvasWidth * 0.5;
-            double height = item.CanvasHeight * 0.5;
+            double halfWidth = item.CanvasWidth * 0.5;
+            double halfHeight = item.CanvasHeight * 0.5;
 
 
 
@@ -121,10 +120,10 @@ namespace tortario.controls
 
             // Corners of the unrotated item centred on CanvasX and CanvasY, with half-width and
             // half-height offsets.
-            points.Add(new Point(x - width, y - height));
-            points.Add(new Point(x + width, y - height));
-            points.Add(new Point(x - width, y + height));
-            points.Add(new Point(x + width, y + height));
+            points.Add(new Point(x - halfWidth, y - halfHeight));
+            points.Add(new Point(x + halfWidth, y - halfHeight));
+            points.Add(new Point(x - halfWidth, y + halfHeight));
+            points.Add(new Point(x + halfWidth, y + halfHeight));
 
             double minX = double.MaxValue;
             double minY = double.MaxValue;
@@ -218,25 +217,25 @@ namespace tortario.controls
 
 
 
-                bool doCalc = Shape2dEditorSettings.SnapToGrid;
+                bool snapRotation = Shape2dEditorSettings.SnapToGrid;
 
                 // Shift inverts the snap setting for this move.
                 if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
                 {
-                    doCalc = (doCalc ? false : true);
+                    snapRotation = (snapRotation ? false : true);
                 }
 
 
 
-                if (doCalc)
+                if (snapRotation)
                 {
-                    int maxResolution = 15;
+                    int snapStepDegrees = 15;
 
                     double newRotationAngle = (-deltaY * ROTATION_PER_DISTANCE);
                     double mixedRotation = startRotationAngle + newRotationAngle;
                     // Truncation rounds toward zero to a 15-degree step; 37 gives 30 and -37 gives
                     // -30.
-                    double roundedRotation = ((int)(startRotationAngle + newRotationAngle) / maxResolution) * maxResolution;
+                    double roundedRotation = ((int)(startRotationAngle + newRotationAngle) / snapStepDegrees) * snapStepDegrees;
                     double blendAngle = (mixedRotation - roundedRotation);
 
 

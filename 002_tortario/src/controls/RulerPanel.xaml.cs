@@ -275,8 +275,8 @@ namespace tortario.controls
             else
             {
                 markers.Add(markerName, 0.0);
-                UIElement tickElement = DrawTick(0.0, markerHeight, markerBrush);
-                markerElements.Add(markerName, tickElement);
+                UIElement markerElement = DrawTick(0.0, markerHeight, markerBrush);
+                markerElements.Add(markerName, markerElement);
             }
         }
 
@@ -446,14 +446,14 @@ namespace tortario.controls
             {
                 double y1 = sizePosition;
 
-                TextBlock markerTextBlock = new TextBlock();
-                markerTextBlock.Text = unitValue.ToString();
-                markerTextBlock.SetValue(Canvas.LeftProperty, 0.0);
-                markerTextBlock.SetValue(Canvas.TopProperty, y1);
+                TextBlock tickTextBlock = new TextBlock();
+                tickTextBlock.Text = unitValue.ToString();
+                tickTextBlock.SetValue(Canvas.LeftProperty, 0.0);
+                tickTextBlock.SetValue(Canvas.TopProperty, y1);
 
-                tickElements.Add(markerTextBlock);
+                tickElements.Add(tickTextBlock);
 
-                canvasRuler.Children.Add(markerTextBlock);
+                canvasRuler.Children.Add(tickTextBlock);
             }
         }
     }

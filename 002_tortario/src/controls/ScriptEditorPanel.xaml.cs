@@ -281,13 +281,13 @@ namespace tortario.controls
             if (value != this.isRunning)
             {
                 this.isRunning = value;
-                string otherStyle = value ? "ButtonStyleInactive" : "ButtonStyleStandard";
+                string fileButtonStyle = value ? "ButtonStyleInactive" : "ButtonStyleStandard";
                 this.btnRunScript.Style = (Style)Application.Current.Resources[value ? "ButtonStyleActive" : "ButtonStyleStandard"];
                 this.imageRunScript.Source = value ? this.stopImage : this.runImage;
                 this.btnOpenScript.IsEnabled = !value;
                 this.btnSaveScript.IsEnabled = !value;
-                this.btnOpenScript.Style = (Style)Application.Current.Resources[otherStyle];
-                this.btnSaveScript.Style = (Style)Application.Current.Resources[otherStyle];
+                this.btnOpenScript.Style = (Style)Application.Current.Resources[fileButtonStyle];
+                this.btnSaveScript.Style = (Style)Application.Current.Resources[fileButtonStyle];
                 if (!value)
                 {
                     this.popupStopScript.IsOpen = false;

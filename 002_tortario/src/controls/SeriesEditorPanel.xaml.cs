@@ -215,7 +215,6 @@ namespace  tortario.controls
             // The host is not notified.
             if(senderType == "ENGINE" && e.EventType == "ENGINE_ERROR")
             {
-                string engineJson = e.EventValue;
                 this.Dispatcher.Invoke(() => HandleSeriesLoadStopped());
             }
         }

@@ -281,8 +281,7 @@ namespace tortario.controls
         }
         public void SetInitialRotation(double rotationRadians)
         {
-            double deg = RadiansToDegrees(rotationRadians);
-            resizeRotateTransform.Angle = deg;
+            resizeRotateTransform.Angle = RadiansToDegrees(rotationRadians);
         }
 
         private void RaiseItemChanged(SvgItemChangedEventArgs eventArgs)
@@ -307,9 +306,9 @@ namespace tortario.controls
         {
             // Completion events carry the position and requested size stored at the last layout,
             // not the item's updated values.
-            SvgItemChangedEventArgs ee = new SvgItemChangedEventArgs(item, leftX, topY, requestedWidth, requestedHeight, requestedWidth, requestedHeight, false, false);
-            ee.Dragging = isDragging;
-            ItemChangeCompleted?.Invoke(this, ee);
+            SvgItemChangedEventArgs eventArgs = new SvgItemChangedEventArgs(item, leftX, topY, requestedWidth, requestedHeight, requestedWidth, requestedHeight, false, false);
+            eventArgs.Dragging = isDragging;
+            ItemChangeCompleted?.Invoke(this, eventArgs);
         }
         private void RaiseItemChangeCompleted()
         {
@@ -453,26 +452,26 @@ namespace tortario.controls
         {
             // Key moves use a tenth of a grid cell. Only the item values change here, not the
             // control's canvas position, until the owner lays it out again.
-            double deltaY = initialY - grid.VerticalCellSize * verticalKeyMoveFactor;
-            RecordUnitValues(initialX, deltaY, initialWidth, initialHeight);
+            double newY = initialY - grid.VerticalCellSize * verticalKeyMoveFactor;
+            RecordUnitValues(initialX, newY, initialWidth, initialHeight);
             RaiseItemChangeCompleted();
         }
         public void MoveDown()
         {
-            double deltaY = initialY + grid.VerticalCellSize * verticalKeyMoveFactor;
-            RecordUnitValues(initialX, deltaY, initialWidth, initialHeight);
+            double newY = initialY + grid.VerticalCellSize * verticalKeyMoveFactor;
+            RecordUnitValues(initialX, newY, initialWidth, initialHeight);
             RaiseItemChangeCompleted();
         }
         public void MoveLeft()
         {
-            double deltaX = initialX - grid.HorizontalCellSize * horizontalKeyMoveFactor;
-            RecordUnitValues(deltaX, initialY, initialWidth, initialHeight);
+            double newX = initialX - grid.HorizontalCellSize * horizontalKeyMoveFactor;
+            RecordUnitValues(newX, initialY, initialWidth, initialHeight);
             RaiseItemChangeCompleted();
         }
         public void MoveRight()
         {
-            double deltaX = initialX + grid.HorizontalCellSize * horizontalKeyMoveFactor;
-            RecordUnitValues(deltaX, initialY, initialWidth, initialHeight);
+            double newX = initialX + grid.HorizontalCellSize * horizontalKeyMoveFactor;
+            RecordUnitValues(newX, initialY, initialWidth, initialHeight);
             RaiseItemChangeCompleted();
         }
 
@@ -606,28 +605,28 @@ namespace tortario.controls
         /// </summary>
         private Point CalculateRotatedCorner(Corner corner, double width, double height, double rotation)
         {
-            double xx = width * 0.5;
-            double yy = height * 0.5;
-            Point pcc = new Point(0, 0);
+            double halfWidth = width * 0.5;
+            double halfHeight = height * 0.5;
+            Point cornerOffset = new Point(0, 0);
 
             if (corner == Corner.TopLeft)
             {
-                pcc = new Point(-xx,-yy );
+                cornerOffset = new Point(-halfWidth,-halfHeight );
             }
             else if (corner == Corner.TopRight) 
             { 
-                pcc = new Point(xx, -yy); 
+                cornerOffset = new Point(halfWidth, -halfHeight); 
             }
             else if (corner == Corner.BottomLeft)
             {
-                pcc = new Point(-xx, yy);
+                cornerOffset = new Point(-halfWidth, halfHeight);
             }
             else if (corner == Corner.BottomRight)
             {
-                pcc = new Point(xx, yy);
+                cornerOffset = new Point(halfWidth, halfHeight);
             }
 
-            return RotatePoint(pcc, rotation);
+            return RotatePoint(cornerOffset, rotation);
         }
 
         /// <summary>
@@ -658,9 +657,9 @@ namespace tortario.controls
                     {
                         // The stored position is the center plus the drag translation, in canvas
                         // pixels.
-                        double newLeftPixel = initialX + translate.X;
-                        double newTopPixel = initialY + translate.Y;
-                        RecordUnitValues(newLeftPixel, newTopPixel, initialWidth, initialHeight);
+                        double newCenterX = initialX + translate.X;
+                        double newCenterY = initialY + translate.Y;
+                        RecordUnitValues(newCenterX, newCenterY, initialWidth, initialHeight);
                     }
 
                     isDragging = false;
@@ -677,10 +676,8 @@ namespace tortario.controls
                     double newWidth = scaleStartWidth * resizeScaleTransform.ScaleX;
                     double newHeight = scaleStartHeight * resizeScaleTransform.ScaleY;
 
-                    // These locals hide the leftX and topY fields. The fields still hold the
-                    // position at mouse down.
-                    double leftX = initialX + resizeTranslateTransform.X;
-                    double topY = initialY + resizeTranslateTransform.Y;
+                    double newX = initialX + resizeTranslateTransform.X;
+                    double newY = initialY + resizeTranslateTransform.Y;
                     bool flipX = newWidth < 0;
                     bool flipY = newHeight < 0;
 
@@ -688,15 +685,15 @@ namespace tortario.controls
                     {
                         // When the width is negative, the stored reference point is moved across
                         // the flipped width so that it describes the mirrored box.
-                        leftX += newWidth;      // they are both negative here
+                        newX += newWidth;      // they are both negative here
                     }
 
                     if (flipY)
                     {
-                        topY += newHeight;    // therefore we are actually subtracting
+                        newY += newHeight;    // therefore we are actually subtracting
                     }
 
-                    RecordUnitValues(leftX, topY, newWidth, newHeight);
+                    RecordUnitValues(newX, newY, newWidth, newHeight);
                     isResizing = false;
                     resizeCorner = Corner.Unknown;
                     popupScaleDisplay.IsOpen = false;
@@ -1160,11 +1157,11 @@ namespace tortario.controls
                     double deltaDeltaY = end.Y - mouseLastPosition.Y;
                     mouseLastPosition = end;
 
-                    double xx = GetDeltaX(deltaX, deltaDeltaX);
-                    double yy = GetDeltaY(deltaY, deltaDeltaY);
+                    double snappedDeltaX = GetDeltaX(deltaX, deltaDeltaX);
+                    double snappedDeltaY = GetDeltaY(deltaY, deltaDeltaY);
 
-                    double newX = initialX + xx;
-                    double newY = initialY + yy;
+                    double newX = initialX + snappedDeltaX;
+                    double newY = initialY + snappedDeltaY;
 
                     if (snapToGrid)
                     {
@@ -1172,13 +1169,13 @@ namespace tortario.controls
                         // movement is held at the start position.
                         if (Math.Abs(deltaX) <= minimumMoveDistance)
                         {
-                            xx = 0;
+                            snappedDeltaX = 0;
                             newX = initialX;
                         }
 
                         if (Math.Abs(deltaY) <= minimumMoveDistance)
                         {
-                            yy = 0;
+                            snappedDeltaY = 0;
                             newY = initialY;
                         }
                     }
@@ -1191,13 +1188,13 @@ namespace tortario.controls
 
                     // Change events fire only after a snapped move on some axis. Small movements
                     // that snap back to zero are not reported.
-                    if (xx != 0 || yy != 0)
+                    if (snappedDeltaX != 0 || snappedDeltaY != 0)
                     {
-                        SvgItemChangedEventArgs ee = new SvgItemChangedEventArgs(item, newX, newY, initialWidth, initialHeight, placementWidth, placementHeight, false, false);
-                        ee.Dragging = true;
-                        ee.DragDeltaX = xx;
-                        ee.DragDeltaY = yy;
-                        RaiseItemChanged(ee);
+                        SvgItemChangedEventArgs eventArgs = new SvgItemChangedEventArgs(item, newX, newY, initialWidth, initialHeight, placementWidth, placementHeight, false, false);
+                        eventArgs.Dragging = true;
+                        eventArgs.DragDeltaX = snappedDeltaX;
+                        eventArgs.DragDeltaY = snappedDeltaY;
+                        RaiseItemChanged(eventArgs);
                     }
                 }
             }

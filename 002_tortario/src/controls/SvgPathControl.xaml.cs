@@ -243,11 +243,11 @@ namespace tortario.controls
         /// </summary>
         public void SetupLine(Point p1, Point p2)
         {
-            var nPoints= DEFAULT_EDIT_POINT_COUNT;
+            var segmentCount= DEFAULT_EDIT_POINT_COUNT;
             var deltaX = p2.X - p1.X;
             var deltaY = p2.Y - p1.Y;
-            var x1 = deltaX / nPoints;
-            var y1 = deltaY / nPoints;
+            var stepX = deltaX / segmentCount;
+            var stepY = deltaY / segmentCount;
             var minX = Math.Min(p1.X, p2.X);
             var minY = Math.Min(p1.Y, p2.Y);
             var startX = minX;
@@ -266,9 +266,9 @@ namespace tortario.controls
             var list = new List<Point>();
             var point = new Point(p1.X - startX, p1.Y - startY);
             list.Add(point);
-            for (var i = 0; i < nPoints; i++)
+            for (var i = 0; i < segmentCount; i++)
             {
-                var node = new Point(point.X + x1, point.Y + y1);
+                var node = new Point(point.X + stepX, point.Y + stepY);
                 list.Add(node);
                 point = node;
             }
@@ -454,30 +454,30 @@ namespace tortario.controls
 
         private double GetPathWidth()
         {
-            double gpw = 0;
+            double width = 0;
 
             if (nodePoints.Count > 0)
             {
                 var minX = GetPathMinX();
                 var maxX = GetPathMaxX();
-                gpw = maxX - minX;
+                width = maxX - minX;
             }
 
-            return gpw;
+            return width;
         }
 
         private double GetPathHeight()
         {
-            double gph = 0;
+            double height = 0;
 
             if (nodePoints.Count > 0)
             {
                 var minY = GetPathMinY();
                 var maxY = GetPathMaxY();
-                gph = maxY - minY;
+                height = maxY - minY;
             }
 
-            return gph;
+            return height;
         }
 
         /// <summary>
@@ -550,7 +550,6 @@ namespace tortario.controls
                 if (MouseEventsBlocked == false)
                 {
                     RefreshGridSettings();
-                    var sPath = this;
                     // Measured against the parent because DragMove moves this whole control
                     // through RenderTransform; a position local to this control would move along
                     // with it.
@@ -564,7 +563,7 @@ namespace tortario.controls
                     var y = Canvas.GetTop(nodeControl);
 
                     pathMoveStartPoint = new Point(x, y);
-                    sPath.CaptureMouse();
+                    CaptureMouse();
                     isDragging = true;
                 }
                 e.Handled = true;
@@ -602,11 +601,10 @@ namespace tortario.controls
                 // Must run before the index update so nodeStartCanvas and the capture are set
                 // before any MouseMove arrives.
                 CaptureNodeStart(sender, e);
-                var selectedNodeControl = (SvgPathNodeControl) sender;
                 RefreshGridSettings();
-                selectedNodePosition = new Point(selectedNodeControl.Node.Position.X, selectedNodeControl.Node.Position.Y);
+                selectedNodePosition = new Point(nodeControl.Node.Position.X, nodeControl.Node.Position.Y);
 
-                SetSelectedNode(selectedNodeControl.Node.NodeIndex);
+                SetSelectedNode(nodeControl.Node.NodeIndex);
 
                 var offsetX = GetPositionX(startOffsetX);
                 var offsetY = GetPositionY(startOffsetY);
@@ -620,8 +618,8 @@ namespace tortario.controls
         {
             nodeMouseDown = true;
             dragNodeMoved = false;
-            var ellipse = (SvgPathNodeControl) sender;
-            nodeClickPosition = e.GetPosition(ellipse);
+            var nodeControl = (SvgPathNodeControl) sender;
+            nodeClickPosition = e.GetPosition(nodeControl);
             nodeCenterOffset = new Point(nodeClickPosition.X - HALF_NODE_SIZE, nodeClickPosition.Y - HALF_NODE_SIZE);
             // This re-assigned click position is not read later in this class. nodeCenterOffset is
             // reused on mouse-up.

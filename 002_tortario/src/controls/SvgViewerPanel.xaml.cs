@@ -105,7 +105,7 @@ namespace tortario.controls
                 float scaledHeight = (float)(boxMax.Y - boxMin.Y) * scalingFactor;
                 // The larger scaled side equals expectedSize after fitting, so the stroke is 0.5%
                 // of it. At 1200 that is 6.
-                float strokeWidth = (float)Math.Max(scaledWidth, scaledHeight) * 0.005f;
+                float strokeWidth = Math.Max(scaledWidth, scaledHeight) * 0.005f;
 
                 float viewX = 0;
                 float viewY = 0;
@@ -223,15 +223,13 @@ namespace tortario.controls
 
         private float OffsetX(float value)
         {
-            float offsetValue = value * scalingFactor + scaledOffsetX;
-            return offsetValue;
+            return value * scalingFactor + scaledOffsetX;
         }
         private float OffsetY(float value)
         {
             // SVG y grows downward, so y is flipped inside the square. With scale 6 and scaled
             // offset 300, input y 0 maps to 1200 - 300 = 900.
-            float offsetValue = expectedSize - (value * scalingFactor + scaledOffsetY);
-            return offsetValue;
+            return expectedSize - (value * scalingFactor + scaledOffsetY);
         }
 
         private List<Point> GetShapePoints (string shapePointsText)

@@ -459,8 +459,8 @@ namespace tortario.controls
 
         public static ModelListItem CreateItem(MeshSourceType meshType, string key, string name)
         {
-            var cwd = AppDomain.CurrentDomain.BaseDirectory;
-            var imagePath = System.IO.Path.Combine(cwd, "content/thumbnails/default-tn.png");
+            var baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            var imagePath = System.IO.Path.Combine(baseDirectory, "content/thumbnails/default-tn.png");
 
             ModelListItem item = new ModelListItem();
             item.MeshType = meshType;
@@ -491,8 +491,8 @@ namespace tortario.controls
 
         private ModelListItem CreateItem(MeshSourceType meshType)
         {
-            var cwd = AppDomain.CurrentDomain.BaseDirectory;
-            var imagePath = System.IO.Path.Combine(cwd, "scripts/default-tn.png");
+            var baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            var imagePath = System.IO.Path.Combine(baseDirectory, "scripts/default-tn.png");
 
             ModelListItem item = new ModelListItem();
             item.MeshType = meshType;
@@ -800,15 +800,13 @@ namespace tortario.controls
 
         private void SearchItems(string searchText)
         {
-            string escapedSearchText = searchText;
-
             // The search text is used as a regex as typed. An invalid pattern falls back to this
             // literal, which normally collapses every item and hides every group.
             Regex regex = new Regex("DEFAULT-NO-MATCH");
 
             try
             {
-                regex = new Regex(pattern: escapedSearchText, options: RegexOptions.IgnoreCase);
+                regex = new Regex(pattern: searchText, options: RegexOptions.IgnoreCase);
             }
             catch(ArgumentException)
             {

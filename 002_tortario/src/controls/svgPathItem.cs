@@ -60,26 +60,26 @@ namespace tortario.controls
             double stepX = deltaX / pointCount;
             double stepY = deltaY / pointCount;
 
-            List<Point> p = new List<Point>();
+            List<Point> points = new List<Point>();
             Point point = new Point(p1.X, p1.Y);
-            p.Add(point);
+            points.Add(point);
 
             // skip creating intermediate points if this is a straight line
             if(pathType == PathType.Line)
             {
-                p.Add(p2);
+                points.Add(p2);
             }
             else
             {
                 for (int i = 0; i < pointCount; i++)
                 {
                     Point newPoint = new Point(point.X + stepX, point.Y + stepY);
-                    p.Add(newPoint);
+                    points.Add(newPoint);
                     point = newPoint;
                 }
             }
 
-            return p;
+            return points;
         }
 
         /// <summary>

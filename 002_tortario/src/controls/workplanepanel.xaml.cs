@@ -172,8 +172,8 @@ namespace tortario.controls
             progressTimer = new System.Timers.Timer(1000);
             progressTimer.Elapsed += progressTimer_Elapsed;
             // Images are loaded from an images folder beside the application base directory.
-            string ouput = System.AppDomain.CurrentDomain.BaseDirectory;
-            string imagesPath = System.IO.Path.Combine(ouput, "images");
+            string baseDirectory = System.AppDomain.CurrentDomain.BaseDirectory;
+            string imagesPath = System.IO.Path.Combine(baseDirectory, "images");
             string holeImageSource = System.IO.Path.Combine(imagesPath, "ic_panorama_wide_angle_white_24dp.png");
             string visibleImageSource = System.IO.Path.Combine(imagesPath, "ic_remove_red_eye_white_36dp.png");
             string loadWorkplaneImageSource = System.IO.Path.Combine(imagesPath, "ic_open_in_browser_white_24dp.png");
@@ -452,7 +452,7 @@ namespace tortario.controls
             textHeader.Background = headerBrush;
             textHeader.HeaderFontWeight = FontWeights.Bold;
             textHeader.HeaderForeground = Brushes.White;
-            panelToolsLeft.Children.Add(WrapBorder(textHeader, 32));
+            panelToolsLeft.Children.Add(WrapBorder(textHeader, DEFAULT_BUTTON_HEIGHT));
             return textHeader;
         }
 
@@ -464,18 +464,17 @@ namespace tortario.controls
         {
             DockPanel panelHeader = new DockPanel();
             panelHeader.Background = headerBrush;
-            int hiddenHeight = 24;
             holeImageControl = new System.Windows.Controls.Image();
             holeImageControl.Source = holeImage;
-            holeImageControl.Width = hiddenHeight;
-            holeImageControl.Height = hiddenHeight;
+            holeImageControl.Width = DEFAULT_IMAGE_SIZE;
+            holeImageControl.Height = DEFAULT_IMAGE_SIZE;
             holeImageControl.ToolTip = "Toggle Item from Solid to Hole (Key = H)";
             holeImageControl.Margin = new Thickness(0, 0, 2, 0);
             DockPanel.SetDock(holeImageControl, Dock.Right);
             System.Windows.Controls.Image imageVisible = new System.Windows.Controls.Image();
             imageVisible.Source = visibleImage;
-            imageVisible.Width = hiddenHeight;
-            imageVisible.Height = hiddenHeight;
+            imageVisible.Width = DEFAULT_IMAGE_SIZE;
+            imageVisible.Height = DEFAULT_IMAGE_SIZE;
             imageVisible.ToolTip = "Toggle Item Visibility (Key = V)";
             imageVisible.Margin = new Thickness(0, 0, 2, 0);
             DockPanel.SetDock(imageVisible, Dock.Right);
@@ -962,8 +961,7 @@ namespace tortario.controls
                 NewtonJsonLinq.JObject itemObject = NewtonJsonLinq.JObject.Parse(itemJson);
                 if (itemObject != null)
                 {
-                    NewtonJsonLinq.JObject itemToken = (NewtonJsonLinq.JObject)itemObject;
-                    LoadWorkplaneTreeItemJson(itemToken);
+                    LoadWorkplaneTreeItemJson(itemObject);
                 }
             }
         }
@@ -2040,20 +2038,20 @@ namespace tortario.controls
             }
             if (treeState.ContainsKey(itemKey))
             {
-                foreach (string parentKey in treeState[itemKey].ShapeItemKeys)
+                foreach (string shapeKey in treeState[itemKey].ShapeItemKeys)
                 {
-                    if (treeViewItems.ContainsKey(parentKey))
+                    if (treeViewItems.ContainsKey(shapeKey))
                     {
-                        treeView.Items.Remove(treeViewItems[parentKey]);
-                        treeViewItems.Remove(parentKey);
+                        treeView.Items.Remove(treeViewItems[shapeKey]);
+                        treeViewItems.Remove(shapeKey);
                     }
-                    if (treeViewPanels.ContainsKey(parentKey))
+                    if (treeViewPanels.ContainsKey(shapeKey))
                     {
-                        treeViewPanels.Remove(parentKey);
+                        treeViewPanels.Remove(shapeKey);
                     }
-                    if (shapeItemLookup.ContainsKey(parentKey))
+                    if (shapeItemLookup.ContainsKey(shapeKey))
                     {
-                        shapeItemLookup.Remove(parentKey);
+                        shapeItemLookup.Remove(shapeKey);
                     }
                 }
                 treeState.Remove(itemKey);
@@ -2068,8 +2066,7 @@ namespace tortario.controls
                 NewtonJsonLinq.JObject itemObject = NewtonJsonLinq.JObject.Parse(itemJson);
                 if (itemObject != null)
                 {
-                    NewtonJsonLinq.JObject itemToken = (NewtonJsonLinq.JObject)itemObject;
-                    LoadWorkplaneTreeItemJson(itemToken);
+                    LoadWorkplaneTreeItemJson(itemObject);
                 }
             }
         }
@@ -2151,8 +2148,7 @@ namespace tortario.controls
         /// </summary>
         private void ShowContextMenu(double x, double y)
         {
-            double defaultImageSize = DEFAULT_IMAGE_SIZE;
-            double verticalOffsetPadding = 8.0;
+            double menuHorizontalPadding = 8.0;
             double horizontalOffsetPadding = 8;
             double cornerOffset = 40.0;
             // Store the offset in contextMenuGridPoint
@@ -2161,8 +2157,8 @@ namespace tortario.controls
             // Display the context menu
             cmShapeOperations.Placement = System.Windows.Controls.Primitives.PlacementMode.Relative;
             cmShapeOperations.PlacementTarget = this;
-            cmShapeOperations.HorizontalOffset = x + verticalOffsetPadding;
-            cmShapeOperations.VerticalOffset = y + defaultImageSize;
+            cmShapeOperations.HorizontalOffset = x + menuHorizontalPadding;
+            cmShapeOperations.VerticalOffset = y + DEFAULT_IMAGE_SIZE;
             cmShapeOperations.IsOpen = true;
         }
 
