@@ -305,7 +305,7 @@ namespace tortario
         private void UpdateSourceMetrics(SourceMetrics metrics)
         {
             // For example, 1234 ms shows as Runtime Seconds: 1.234.
-            double runSeconds = (double)(metrics.RuntimeMilliseconds / 1000.0);
+            double runSeconds = metrics.RuntimeMilliseconds / 1000.0;
             tbMetricsRuntimeSeconds.Text = "Runtime Seconds: " + runSeconds.ToString("0.000");
             tbMetricsMeshCount.Text = "Meshes: " + metrics.MeshCount.ToString();
             // Counts three vertices per triangle, so 300 vertices show as 100 triangles.
@@ -408,19 +408,19 @@ namespace tortario
             this.Dispatcher.Invoke(() => AddStatusMessage(statusType, statusMessage));
         }
 
-        private void UpdateItemThumbnail(string sourceKey, string thumbnailPath)
+        private void UpdateItemThumbnail(string itemKey, string thumbnailPath)
         {
-            modelListPanel.ChangeSourceThumbnail(sourceKey, thumbnailPath);
+            modelListPanel.ChangeSourceThumbnail(itemKey, thumbnailPath);
         }
 
-        private void UpdateItemWorkingPath(string sourceKey, string workingPath)
+        private void UpdateItemWorkingPath(string itemKey, string workingPath)
         {
-            modelListPanel.ChangeSourceWorkingPath(sourceKey, workingPath);
+            modelListPanel.ChangeSourceWorkingPath(itemKey, workingPath);
         }
 
-        private void UpdateItemThumbnailBackground(string sourceKey, string backgroundColorHex)
+        private void UpdateItemThumbnailBackground(string itemKey, string backgroundColorHex)
         {
-            modelListPanel.ChangeSourceThumbnailBackground(sourceKey, backgroundColorHex);
+            modelListPanel.ChangeSourceThumbnailBackground(itemKey, backgroundColorHex);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -646,16 +646,16 @@ namespace tortario
             ((SeriesSource)source).IsTemplate = autoRun;
 
             var newItems = new List<ModelListItem>();
-            var newModel = ModelListPanel.CreateItem(source.SourceType, source.Key, source.Name);
-            source.InstanceKey = newModel.InstanceKey;
-            newModel.Path = seriesPath;
-            newItems.Add(newModel);
+            var newItem = ModelListPanel.CreateItem(source.SourceType, source.Key, source.Name);
+            source.InstanceKey = newItem.InstanceKey;
+            newItem.Path = seriesPath;
+            newItems.Add(newItem);
 
             modelListPanel.AddItems(newItems);
             tabSources.AddSource(source);
 
             // The mapping is added last; Add throws if either key is already mapped.
-            AddSourceToItemMappings(source.Key, newModel.Key);
+            AddSourceToItemMappings(source.Key, newItem.Key);
 
             return source;
         }
@@ -665,15 +665,15 @@ namespace tortario
             Source source = SourceFactory.CreateWorkplaneSource(workplanePath);
 
             var newItems = new List<ModelListItem>();
-            var newModel = ModelListPanel.CreateItem(source.SourceType, source.Key, source.Name);
-            source.InstanceKey = newModel.InstanceKey;
-            newModel.Path = workplanePath;
-            newItems.Add(newModel);
+            var newItem = ModelListPanel.CreateItem(source.SourceType, source.Key, source.Name);
+            source.InstanceKey = newItem.InstanceKey;
+            newItem.Path = workplanePath;
+            newItems.Add(newItem);
 
             modelListPanel.AddItems(newItems);
             tabSources.AddSource(source);
 
-            AddSourceToItemMappings(source.Key, newModel.Key);
+            AddSourceToItemMappings(source.Key, newItem.Key);
 
             return source;
         }
@@ -705,15 +705,15 @@ namespace tortario
 
 
             var newItems = new List<ModelListItem>();
-            var newModel = ModelListPanel.CreateItem(source.SourceType, source.Key, source.Name);
-            source.InstanceKey = newModel.InstanceKey;
-            newModel.Path = filepath;
-            newItems.Add(newModel);
+            var newItem = ModelListPanel.CreateItem(source.SourceType, source.Key, source.Name);
+            source.InstanceKey = newItem.InstanceKey;
+            newItem.Path = filepath;
+            newItems.Add(newItem);
 
             modelListPanel.AddItems(newItems);
             tabSources.AddSource(source);
 
-            AddSourceToItemMappings(source.Key, newModel.Key);
+            AddSourceToItemMappings(source.Key, newItem.Key);
 
             return source;
         }

@@ -113,9 +113,7 @@ namespace tortario.common
         {
             if (HasRoute(route))
             {
-                string path = Documents[route].Path;
-                string markdown = File.ReadAllText(path);
-                return markdown;
+                return File.ReadAllText(Documents[route].Path);
             }
 
             return "";
@@ -128,8 +126,7 @@ namespace tortario.common
         {
             if (HasRoute(route))
             {
-                DocumentationFile documentFile = Documents[route];
-                return documentFile;
+                return Documents[route];
             }
 
             return null;

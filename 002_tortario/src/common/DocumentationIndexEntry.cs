@@ -23,12 +23,12 @@ namespace tortario.common
             };
 
             string markdown = File.ReadAllText(document.Path);
-            string html = Markdown.ToPlainText(markdown);
+            string plainText = Markdown.ToPlainText(markdown);
 
             // Search text is the description, a blank line, then the markdown rendered as plain
             // text.
             string fullText = document.Description;
-            fullText += "\n\n" + html;
+            fullText += "\n\n" + plainText;
 
             entry.FullText = fullText;
 

@@ -55,11 +55,8 @@ namespace tortario.common
         /// </summary>
         private string GetIndentedName()
         {
-            string name = Name;
-            int paddingCount = Indent * 2;
-            string paddedName = name.PadLeft(paddingCount, ' ');
-
-            return paddedName;
+            int totalWidth = Indent * 2;
+            return Name.PadLeft(totalWidth, ' ');
         }
 
 

@@ -71,7 +71,7 @@ namespace tortario.common
             {
                 string tokenValue = "";
                 // Child tokens of the root are properties, so the path is just the property name.
-                string tokenName = ScrubName(token.Path.ToString());
+                string tokenName = ScrubName(token.Path);
 
                 if (token.Type == JTokenType.Property)
                 {

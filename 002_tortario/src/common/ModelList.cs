@@ -44,9 +44,7 @@ namespace tortario.common
         }
         public static ModelList FromReader(TextReader reader)
         {
-            ModelList returnVal = new ModelList();
-            returnVal = (ModelList)JsonConvert.DeserializeObject(reader.ReadToEnd(), typeof(ModelList));
-            return returnVal;
+            return (ModelList)JsonConvert.DeserializeObject(reader.ReadToEnd(), typeof(ModelList));
         }
     }
 }

@@ -101,9 +101,7 @@ namespace tortario.common
 
         public static ModelListItem ModelFromReader(TextReader reader)
         {
-            ModelListItem returnVal = new ModelListItem();
-            returnVal = (ModelListItem)JsonConvert.DeserializeObject(reader.ReadToEnd(), typeof(ModelListItem));
-            return returnVal;
+            return (ModelListItem)JsonConvert.DeserializeObject(reader.ReadToEnd(), typeof(ModelListItem));
 
         }
 

@@ -56,10 +56,10 @@ namespace tortario.windows
         {
             // Fixed allowance for window chrome, added on top of the button strip and the panel's
             // own expected height.
-            double expectedWindowHodMargin = 56;
+            double windowChromeMargin = 56;
 
             double expectedContentHeight = panelButtons.Height;
-            expectedContentHeight += expectedWindowHodMargin;
+            expectedContentHeight += windowChromeMargin;
             expectedContentHeight += panel.GetExpectedHeight();
 
             // The window's MinHeight and MaxHeight in XAML still bound the value set here.
