@@ -535,35 +535,35 @@ namespace tortario.controls
         {
         }
 
-        public void ChangeSourceName(string sourceKey, string name)
+        public void ChangeSourceName(string itemKey, string name)
         {
-            if (this.panels.ContainsKey(sourceKey))
+            if (this.panels.ContainsKey(itemKey))
             {
-                this.panels[sourceKey].SetName(name);
+                this.panels[itemKey].SetName(name);
             }
         }
 
-        public void ChangeSourceThumbnail(string sourceKey, string thumbnailPath)
+        public void ChangeSourceThumbnail(string itemKey, string thumbnailPath)
         {
-            if (this.panels.ContainsKey(sourceKey))
+            if (this.panels.ContainsKey(itemKey))
             {
-                this.panels[sourceKey].SetThumbnailPathAsync(thumbnailPath);
+                this.panels[itemKey].SetThumbnailPathAsync(thumbnailPath);
             }
         }
 
-        public void ChangeSourceWorkingPath(string sourceKey, string workingPath)
+        public void ChangeSourceWorkingPath(string itemKey, string workingPath)
         {
-            if (this.panels.ContainsKey(sourceKey))
+            if (this.panels.ContainsKey(itemKey))
             {
-                this.panels[sourceKey].SetWorkingPathAsync(workingPath);
+                this.panels[itemKey].SetWorkingPathAsync(workingPath);
             }
         }
 
-        public void ChangeSourceThumbnailBackground(string sourceKey, string backgroundColorHex)
+        public void ChangeSourceThumbnailBackground(string itemKey, string backgroundColorHex)
         {
-            if (this.panels.ContainsKey(sourceKey))
+            if (this.panels.ContainsKey(itemKey))
             {
-                this.panels[sourceKey].SetThumbnailBackgroundAsync(backgroundColorHex);
+                this.panels[itemKey].SetThumbnailBackgroundAsync(backgroundColorHex);
             }
         }
 
