@@ -872,7 +872,7 @@ namespace tortario.controls
                         if (singleSelect)
                         {
                             // Deselect all other selected items
-                            selectedItems.Clear();
+                            HandleWorkplaneClearSelections();
                             selectedItems.Add(itemKey);
                             SetItemSelection(itemKey, true);
                         }
@@ -2116,7 +2116,7 @@ namespace tortario.controls
                 if (singleSelect)
                 {
                     // Deselect all other selected items
-                    selectedItems.Clear();
+                    HandleWorkplaneClearSelections();
                     selectedItems.Add(itemKey);
                     SetItemSelection(itemKey, true);
                 }

@@ -34,12 +34,11 @@ namespace tortario.controls.editor
         {
             InitializeComponent();
 
-            Value = defaultValue;
-
             // update the value name
             ValueNameChanged(valueName);
-            // generate an initial seed
+            // generate an initial seed, then keep the given default in its place
             GenerateSeed();
+            Value = defaultValue;
         }
 
         // ------- //
